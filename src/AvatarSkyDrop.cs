@@ -1,0 +1,15 @@
+using UnityEngine;
+using Spine.Unity;
+
+public class AvatarSkyDrop : MonoBehaviour
+{
+	void Start ()
+	{
+	
+	}
+
+	void Update ()
+	{
+	
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Empty EventTrigger subclass.
+/// </summary>
+public class CalterelBusButton : EventTrigger
+{
+}
