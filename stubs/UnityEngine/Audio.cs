@@ -1,0 +1,87 @@
+// Stand-in for UnityEngine's audio types (AudioClip, AudioSource, AudioListener): nothing is heard;
+// a source plays its clip for the clip's length of game time (looping if asked), as the game's
+// timing code expects.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+        public int samples;
+        public int channels = 1;
+        public int frequency = 44100;
+
+        public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
+
+        /// <summary>A clip of lengthSamples samples at frequency Hz (the host's part makes placeholder clips with it).</summary>
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+        }
+    }
+
+    public static class AudioListener
+    {
+        public static float volume = 1f;
+        public static bool pause;
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public bool loop;
+        public bool mute;
+        public bool playOnAwake = true;
+        public float volume = 1f;
+        public float pitch = 1f;
+        bool playing, paused;
+        float position;
+        int playFrame = -1;
+        List<float> oneShotsLeft = new List<float>();   // seconds left of each one-shot playing
+
+        public bool isPlaying { get { return playing && !paused || oneShotsLeft.Count > 0; } }
+        public float time
+        {
+            get { return position; }
+            set { position = clip != null ? Mathf.Clamp(value, 0f, clip.length) : 0f; }
+        }
+
+        public void Play()
+        {
+            if (clip == null) return;
+            if (!playing || !paused) position = 0f;
+            playing = true; paused = false;
+            playFrame = Time.frameCount;
+        }
+        public void Stop()
+        {
+            playing = paused = false;
+            position = 0f;
+            oneShotsLeft.Clear();
+        }
+        public void Pause() { if (playing) paused = true; }
+        public void UnPause() { paused = false; }
+        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip != null && clip.length > 0f) oneShotsLeft.Add(clip.length);
+        }
+
+        void OnEnable() { if (playOnAwake && clip != null) Play(); }
+        void OnDisable() { Stop(); }
+
+        void Update()
+        {
+            if (AudioListener.pause) return;
+            float step = Time.deltaTime * Mathf.Abs(pitch);
+            for (int i = oneShotsLeft.Count - 1; i >= 0; i--)
+                if ((oneShotsLeft[i] -= step) <= 0f) oneShotsLeft.RemoveAt(i);
+            if (!playing || paused || playFrame == Time.frameCount) return;
+            if (clip == null) { Stop(); return; }
+            position += step;
+            if (position < clip.length) return;
+            if (loop && clip.length > 0f) position %= clip.length;
+            else { playing = false; position = 0f; }
+        }
+    }
+}
