@@ -3,10 +3,9 @@
 // object's mesh filter. It rebuilds by itself when the spline tells it of a change.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
-public partial class SplineExtrude : MonoBehaviour
+public class SplineExtrude : MonoBehaviour
 {
     /// <summary>A point of the extruded shape, its normal, and its texture u coordinate.</summary>
     [Serializable]
@@ -33,6 +32,7 @@ public partial class SplineExtrude : MonoBehaviour
     public float TextureScale = 1f;
     /// <summary>The last mesh built.</summary>
     public Mesh mesh;
+    public MeshFilter mf;
 
     bool toUpdate;
     Spline listened;
@@ -112,17 +112,7 @@ public partial class SplineExtrude : MonoBehaviour
             built.RecalculateBounds();
         }
         mesh = built;
-        ToMeshFilter(built);
-    }
-
-    /// <summary>Puts the mesh in the object's MeshFilter ("mf" if set), found by name.</summary>
-    void ToMeshFilter(Mesh built)
-    {
-        object filter = GetType().GetField("mf")?.GetValue(this) as Component;
-        if (filter == null || !(Component)filter) filter = GetComponent("MeshFilter");
-        if (filter == null || !(Component)filter) return;
-        PropertyInfo prop = filter.GetType().GetProperty("sharedMesh");
-        if (prop != null && prop.CanWrite) { prop.SetValue(filter, built); return; }
-        filter.GetType().GetField("sharedMesh")?.SetValue(filter, built);
+        MeshFilter filter = mf != null ? mf : GetComponent<MeshFilter>();
+        if (filter != null) filter.sharedMesh = built;
     }
 }
