@@ -45,6 +45,7 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static DeviceType deviceType { get { return DeviceType.Desktop; } }
+        public static string deviceUniqueIdentifier { get { return Environment.MachineName + "-" + Environment.UserName; } }
     }
 
     public static class Screen
