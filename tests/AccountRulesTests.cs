@@ -15,6 +15,7 @@ public class AccountRulesTests
     [InlineData(KidFlagUpdate.STATE_DELETE, KidFlagUpdate.STATE_NONE, KidFlagUpdate.STATE_NONE)]
     public void FlagUpdateNeverDowngradesAPendingCreateOrAvatar(KidFlagUpdate from, KidFlagUpdate to, KidFlagUpdate expected)
     {
+        TestEnv.Fresh();
         KidData kid = new KidData { FlagUpdate = from, flagSend = KidFlagSend.STATE_SEND };
         kid.state.lastUpdate = System.DateTime.MinValue;
         kid.FlagUpdate = to;
