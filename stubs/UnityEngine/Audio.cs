@@ -23,7 +23,6 @@ namespace UnityEngine
     public static class AudioListener
     {
         public static float volume = 1f;
-        public static bool pause;
     }
 
     public class AudioSource : Behaviour
@@ -72,7 +71,6 @@ namespace UnityEngine
 
         void Update()
         {
-            if (AudioListener.pause) return;
             float step = Time.deltaTime * Mathf.Abs(pitch);
             for (int i = oneShotsLeft.Count - 1; i >= 0; i--)
                 if ((oneShotsLeft[i] -= step) <= 0f) oneShotsLeft.RemoveAt(i);
