@@ -11,6 +11,9 @@ static class TestEnv
         EngineLoop.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "busgame-test", Guid.NewGuid().ToString("N"));
         Restart();
+        Clear(typeof(ClassroomAvatarSave), "instance");
+        AppStore.ResetForTests();
+        AnalyticsService.hits.Clear();
     }
 
     /// <summary>A restart of the game: the singletons are built again from the files.</summary>
