@@ -1,5 +1,4 @@
 using System.Linq;
-using RestKit;
 using UnityEngine;
 using Xunit;
 
