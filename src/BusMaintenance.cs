@@ -123,9 +123,10 @@ public class BusMaintenance : MonoBehaviour
 			waterLevel = 1F;
 		}
 		
-		// Checked on every gauge change. The engine starts 1 s after all three gauges are full.
+		// Checked on every gauge change until all three gauges are full; the engine starts 1 s later.
 		if (electricityLevel >= 1F && waterLevel >= 0.9F && airLevel >= 1F)
 		{
+			onGaugeLevelChange -= CheckLevelCompletion;
 			Invoke("StartBusEngine", 1F);
 			if (onLevelComplete != null)
 			{
