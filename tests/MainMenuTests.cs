@@ -1,0 +1,120 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Job 3: the main menu: bus, locks, mute, the nursery rhyme through SceneLoader, taps on the scene.
+public class MainMenuTests
+{
+    [Fact]
+    public void FirstLaunchShowsTheBusAndLocks_MuteToggles_TapsFeedBack_NurseryRhymeLoadsInSpectatorMode()
+    {
+        TestEnv.Fresh();
+        MainMenuScene scene = MainMenuScene.Load();
+        KidState state = AccountManager.Instance.CurrentKid.state;
+        Assert.Equal("Kid", AccountManager.Instance.CurrentKid.firstname);
+        Assert.Equal(state.numberOfStickers, state.doorStickers.Count);
+        Assert.Equal(state.numberOfStickers, state.stickerPositions.Count);
+        Assert.Equal(state.NumberOfLevels, state.fullyCompletedLevels.Count);
+
+        GameObject bus = scene.busParent.GetChild(0).gameObject;
+        Assert.False(bus.GetComponent<DragableCalterelBus>().enabled);
+        Assert.Equal(LayerMask.NameToLayer("UI"), bus.layer);
+        Assert.All(bus.GetComponents<WheelJoint2D>(), w => Assert.True(w.useMotor));
+        foreach (GameObject locked in new[] { scene.menu.lockedCalterel, scene.menu.lockedService, scene.menu.lockedCustom, scene.menu.unlockButton })
+            Assert.True(locked.activeSelf);
+        foreach (string paid in new[] { "Calterel", "Service", "Custom" })
+            Assert.False(scene.ButtonNamed(paid).interactable);
+        scene.ButtonNamed("Calterel").Press();
+        Assert.NotNull(scene.logo.wheels.sprite);
+
+        // Mute stops the song and swaps the sprite; unmute restarts it.
+        Assert.True(scene.menu.wheelsOnTheBusSong.isPlaying);
+        scene.ButtonNamed("Mute").Press();
+        Assert.False(scene.menu.wheelsOnTheBusSong.isPlaying);
+        Assert.Equal("unmute", scene.menu.muteButtonImage.sprite.name);
+        scene.ButtonNamed("Mute").Press();
+        Assert.True(scene.menu.wheelsOnTheBusSong.isPlaying);
+        Assert.Equal("mute", scene.menu.muteButtonImage.sprite.name);
+
+        // A click where the bus stand (sorting order 5) covers the tree (1) goes to the bus: it
+        // bounces and locks for its duration; the tree keeps its birds.
+        Vector3 overlap = new Vector3(-0.5f, -2, 0);
+        MainMenuScene.Click(overlap);
+        Assert.True(bus.GetComponent<Rigidbody2D>().velocity.y > 0);
+        Assert.NotNull(scene.busParent.GetComponent<iTween>());
+        MainMenuScene.Click(overlap);
+        Assert.Single(AnalyticsService.hits.Where(h => h.action == "BusParent"));
+        Assert.True(scene.tree.GetComponent<BoxCollider2D>().enabled);
+        EngineLoop.Run(1f);
+        MainMenuScene.Click(overlap);
+        Assert.Equal(2, AnalyticsService.hits.Count(h => h.action == "BusParent"));
+        // The tree alone: the birds fly off and come back.
+        MainMenuScene.Click(new Vector3(2.5f, 0, 0));
+        Assert.False(scene.tree.GetComponent<BoxCollider2D>().enabled);
+        EngineLoop.Run(3.1f);
+        Assert.True(scene.tree.GetComponent<BoxCollider2D>().enabled);
+        Assert.Equal(Vector3.zero, scene.tree.birds[0].transform.localPosition);
+
+        // First play: spectator mode; SceneLoader clicks, hides the menu, shows loading, then loads.
+        scene.ButtonNamed("NurseryRhyme").Press();
+        Assert.True(ClassroomAvatarSave.Instance.isSpectatorMode);
+        Assert.Equal("OneShotAudio_sfx/ButtonClick", SoundManager.Instance.LastOneShotAudioGameObject.name);
+        EngineLoop.Run(0.1f);
+        Assert.True(scene.menu.gameObject.activeSelf);
+        EngineLoop.Run(0.1f);
+        Assert.False(scene.menu.gameObject.activeSelf);
+        Assert.NotNull(GameObject.Find("UILoading(Clone)"));
+        Assert.Equal(MainMenuScene.Name, SceneManager.GetActiveScene().name);
+        EngineLoop.Run(0.25f);
+        Assert.Equal("WheelsOnTheBus", SceneManager.GetActiveScene().name);
+        Assert.Empty(Debug.exceptions);
+    }
+
+    [Theory]
+    [InlineData(false, true)]
+    [InlineData(true, false)]
+    public void TheNurseryRhymeIsInteractiveOnceAlreadyPlayed(bool alreadyPlayed, bool spectator)
+    {
+        TestEnv.Fresh();
+        AccountManager.Instance.CurrentKid.state.hasAlreadyPlayedWheelsOnTheBus = alreadyPlayed;
+        MainMenuScene scene = MainMenuScene.Load();
+        scene.ButtonNamed("NurseryRhyme").Press();
+        EngineLoop.Run(0.5f);
+        Assert.Equal(spectator, ClassroomAvatarSave.Instance.isSpectatorMode);
+        Assert.Equal("WheelsOnTheBus", SceneManager.GetActiveScene().name);
+    }
+
+    /// <summary>A release counts as a click only within 5% of the screen width of the press.</summary>
+    [Theory]
+    [InlineData(0f, true)]
+    [InlineData(96f, true)]
+    [InlineData(97f, false)]
+    [InlineData(400f, false)]
+    public void AButtonClicksOnlyWhenReleasedNearWhereItWasPressed(float drag, bool clicked)
+    {
+        TestEnv.Fresh();
+        MultiTouchButton button = null;
+        EngineLoop.BuildScene(() =>
+        {
+            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+            Camera.main.orthographic = true;
+            Camera.main.transform.position = new Vector3(0, 0, -10);
+            new GameObject("Input").AddComponent<MultiTouchInputManager>().support2DColliders = true;
+            button = new GameObject("Button").AddComponent<MultiTouchButton>();
+            button.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(20, 20);
+        });
+        int clicks = 0;
+        button.AddObserverOnClicked(go => clicks++);
+        EngineLoop.Frame();
+        Vector3 press = Camera.main.WorldToScreenPoint(Vector3.zero);
+        Input.SetMouse(press, true);
+        EngineLoop.Frame();
+        Input.SetMouse(press + new Vector3(drag, 0, 0), true);
+        EngineLoop.Frame();
+        Input.SetMouse(press + new Vector3(drag, 0, 0), false);
+        EngineLoop.Frame();
+        Assert.Equal(clicked ? 1 : 0, clicks);
+        Assert.Equal(1920, Screen.width);
+    }
+}
