@@ -227,7 +227,9 @@ public class UIMainMenu : MonoBehaviour
         customBtn.GetComponent<Button>().interactable = true;
         unlockButton.SetActive(false);
 
-        FullVersionIAP.Instance.RemovePurchaseCompletedObserver(iapManager.Close);
+        // A restore can unlock before the popup was ever opened, with no popup to close.
+        if (iapManager != null)
+            FullVersionIAP.Instance.RemovePurchaseCompletedObserver(iapManager.Close);
         FullVersionIAP.Instance.RemovePurchaseCompletedObserver(UnlockAll);
         FullVersionIAP.Instance.RemoveRestorePurchaseCompletedObserver(UnlockAll);
     }

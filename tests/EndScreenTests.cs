@@ -9,7 +9,7 @@ public class EndScreenTests
 {
     /// <summary>A game scene as the end screen finds it (camera, loader, touch input), then the end
     /// screen shown as the scene's game manager shows it.</summary>
-    static UIEndGame ShowEndScreen(string endedScene, int coins)
+    internal static UIEndGame ShowEndScreen(string endedScene, int coins)
     {
         foreach (string name in new[] { "WheelsOnTheBusMainMenu", "WheelsOnTheBusLevelSelection", "ServiceStation", "CalterelBus", "WheelsOnTheBus", "WheelsOnTheBusFPS" })
             SceneManager.Register(name, () =>
@@ -49,5 +49,44 @@ public class EndScreenTests
         EngineLoop.Run(0.5f);
         Assert.Equal("WheelsOnTheBusMainMenu", SceneManager.GetActiveScene().name);
         Assert.Empty(Debug.exceptions);
+    }
+
+    /// <summary>Unpaid, after each game: replay reloads it, the next-game button opens one of the
+    /// two games the code names (its icon shows which), the locks show.</summary>
+    [Theory]
+    [InlineData("WheelsOnTheBusFPS", "ServiceStation", "CalterelBus", true)]
+    [InlineData("ServiceStation", "WheelsOnTheBusLevelSelection", "CalterelBus", true)]
+    [InlineData("WheelsOnTheBus", "ServiceStation", "WheelsOnTheBusLevelSelection", false)]
+    [InlineData("CalterelBus", "ServiceStation", "WheelsOnTheBusLevelSelection", true)]
+    public void ReplayAndNextGameLeadToTheScenesNamedForTheEndedGame(string ended, string nextOne, string nextTwo, bool retryLocked)
+    {
+        var icons = new System.Collections.Generic.Dictionary<string, string> {
+            { "ServiceStation", "serviceStationIcon" }, { "CalterelBus", "calterelBusIcon" }, { "WheelsOnTheBusLevelSelection", "busFpsIcon" } };
+        foreach (int seed in new[] { 1, 2, 3, 4 })
+        {
+            TestEnv.Fresh();
+            Random.InitState(seed);
+            ClassroomAvatarSave.Instance.levelToLoad = 3;
+            UIEndGame end = ShowEndScreen(ended, 1);
+            EngineLoop.Frame();
+            Assert.True(end.inAppButton.activeSelf);
+            Assert.Equal(retryLocked, end.retryGameLocked.activeSelf);
+            string icon = end.calterelButton.transform.GetChild(0).GetComponent<Image>().sprite.name;
+            Assert.Equal(icon != "busFpsIcon", end.nextGameLocked.activeSelf);
+            end.calterelButton.Press();
+            EngineLoop.Run(0.5f);
+            string next = SceneManager.GetActiveScene().name;
+            Assert.Contains(next, new[] { nextOne, nextTwo });
+            Assert.Equal(icons[next], icon);
+
+            TestEnv.Fresh();
+            ClassroomAvatarSave.Instance.levelToLoad = 3;
+            end = ShowEndScreen(ended, 1);
+            EngineLoop.Frame();
+            end.restartButton.Press();
+            EngineLoop.Run(0.5f);
+            Assert.Equal(ended, SceneManager.GetActiveScene().name);
+            Assert.Empty(Debug.exceptions);
+        }
     }
 }

@@ -66,6 +66,7 @@ namespace UnityEngine
                 Time.deltaTime = dt * Time.timeScale;
                 Time.time += Time.deltaTime;
                 Time.timeSinceLevelLoad += Time.deltaTime;
+                StoreAnswers();
                 while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
                 {
                     Time.fixedTime += Time.fixedDeltaTime;
@@ -107,6 +108,7 @@ namespace UnityEngine
         }
 
         static partial void PhysicsStep();
+        static partial void StoreAnswers();
         static partial void InputEndFrame();
         static partial void ResetModules();
 
@@ -334,7 +336,7 @@ namespace UnityEngine
                 IEnumerator top = co.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); more = false; co.stack.Clear(); }
+                catch (Exception e) { Debug.LogException(e); co.stack.Clear(); break; }
                 if (co.done) return;
                 if (!more) { co.stack.Pop(); continue; }
                 object y = top.Current;
