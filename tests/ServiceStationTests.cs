@@ -71,10 +71,10 @@ public class ServiceStationTests
         {
             Tap(s.pump.transform.position);
             EngineLoop.Run(0.8f);
+            Assert.Equal(0.1f * stroke, bus.airLevel, 4);
+            Assert.Equal(100f - 10f * stroke, bus.tiresRenderer[0].GetBlendShapeWeight(0), 3);
+            Assert.Equal(0.7f + 0.02f * stroke, bus.tireColliders[1].radius, 4);
         }
-        Assert.True(bus.airLevel >= 1f);
-        Assert.Equal(0f, bus.tiresRenderer[0].GetBlendShapeWeight(0));
-        Assert.Equal(0.9f, bus.tireColliders[0].radius, 4);
         Assert.True(s.gauges.AirGaugeFXs[0].activeSelf);
         Tap(s.pump.transform.position);
         Assert.True(s.pump.animator.GetBool("Full"));
