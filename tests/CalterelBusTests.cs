@@ -14,11 +14,11 @@ public class CalterelBusTests
         for (int i = 0; i < frames; i++) EngineLoop.Frame();
     }
 
-    static void Drag(Vector3 from, Vector3 to, int frames)
+    static void Drag(Vector3 from, Vector3 to, int frames, float settle = 1f)
     {
         Hold(from);
         for (int i = 1; i <= frames; i++) Hold(Vector3.Lerp(from, to, (float)i / frames));
-        EngineLoop.Run(1f);
+        EngineLoop.Run(settle);
     }
 
     static void Release()
@@ -195,5 +195,71 @@ public class CalterelBusTests
         EngineLoop.Frame();
         Assert.Empty(box.colliderList);
         Assert.False(box.CompletelyIntoColliderWith("AvatarDropZone"));
+    }
+
+    static void Tap(Vector3 world)
+    {
+        Hold(world, 2);
+        Release();
+    }
+
+    [Fact]
+    public void HensRabbitsCloudsBirdsAndThePlaneReactToTheBusOrATap()
+    {
+        HenDisturb hen = null;
+        RabbitHiding rabbit = null;
+        CloudBirds birds = null;
+        AirPlaneController plane = null;
+        GameObject punchCloud = null;
+        Transform drifting = null;
+        CalterelBusScene s = Open(() =>
+        {
+            CalterelBusScene scene = CalterelBusScene.Base(new Vector3(0, 1.5f), new Vector3(0, 5, -10), 12);
+            hen = CalterelBusScene.Hen(new Vector3(6, 0.5f));
+            rabbit = CalterelBusScene.Rabbit(new Vector3(-8, 0.5f));
+            birds = CalterelBusScene.BirdCloud(new Vector3(-8, 12));
+            plane = CalterelBusScene.Plane(new Vector3(8, 12));
+            punchCloud = CalterelBusScene.Go("PunchCloud", null, new Vector3(0, 8));
+            CalterelBusScene.Box(punchCloud, 3, 2, true);
+            punchCloud.AddComponent<CloudPunchScale>();
+            drifting = CalterelBusScene.Go("Cloud", CalterelBusScene.Go("Clouds").transform, new Vector3(-59.997f, 10)).transform;
+            drifting.parent.gameObject.AddComponent<CloudsMover>();
+            return scene;
+        });
+        Assert.Equal(new Vector3(22, 10), drifting.localPosition);   // a cloud past the left edge comes back on the right
+        Tap(rabbit.rabbitGO.transform.position);
+        Tap(hen.henGO.transform.position);
+        Tap(birds.transform.position);
+        Tap(plane.transform.position);
+        Assert.True(rabbit.rabbitAnimator.GetBool("JumpNormal"));
+        Assert.False(rabbit.rabbitGO.GetComponent<BoxCollider2D>().enabled);
+        Assert.True(hen.henAnimator.GetBool("Panic"));
+        Assert.False(hen.triggerCollider.enabled);
+        Assert.True(plane.airPlaneGO.activeSelf);
+        EngineLoop.Run(2.5f);
+        Assert.True(rabbit.rabbitGO.GetComponent<BoxCollider2D>().enabled);
+        Near(new Vector3(9, -2.2f), hen.henGO.transform.position);
+        Assert.True(hen.henAnimator.GetBool("Idle"));
+        Assert.NotEqual(new Vector3(0, 1), birds.birds[0].transform.localPosition);
+        Assert.False(birds.GetComponent<BoxCollider2D>().enabled);
+        EngineLoop.Run(2f);
+        Assert.True(hen.triggerCollider.enabled);
+        Assert.True(birds.GetComponent<BoxCollider2D>().enabled);
+
+        // The bus scares the hen back, punches the cloud it is lifted into, and sends the rabbit to its burrow.
+        Vector3 start = s.bus.transform.position;
+        Drag(start + Vector3.left * 1.5f, new Vector3(4.5f, 1.5f), 10);
+        Assert.Equal(1f, hen.henGO.transform.localScale.x);
+        Drag(new Vector3(4.5f, 1.5f), new Vector3(-1.5f, 8), 10, 0.3f);
+        Assert.Equal(1, iTween.Count(punchCloud));
+        Drag(new Vector3(-1.5f, 8), new Vector3(-9.5f, 1.5f), 10);
+        Release();
+        Assert.True(rabbit.rabbitAnimator.GetBool("Walk"));
+        EngineLoop.Run(2f);
+        Near(rabbit.target.position + Vector3.up * 0.1f, rabbit.rabbitGO.transform.position);
+        Near((start - s.bus.transform.position) * 0.5f, GameObject.Find("Hills").transform.localPosition);
+        EngineLoop.Run(4f);
+        Assert.False(plane.airPlaneGO.activeSelf);
+        Assert.Empty(Debug.exceptions);
     }
 }
