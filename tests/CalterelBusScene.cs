@@ -23,9 +23,7 @@ class CalterelBusScene
         s.cam.orthographic = true;
         s.cam.orthographicSize = camSize;
         Go("MultiTouchInputManager", null, new Vector3(-100, 100)).AddComponent<MultiTouchInputManager>().support2DColliders = true;
-        var loader = Go("SceneLoader").AddComponent<SceneLoader>();
-        loader.objectsToDisable = new GameObject[0];
-        s.bus = Bus(busAt, loader.gameObject);
+        s.bus = Bus(busAt, EndScreenScene.Loader().gameObject);
         return s;
     }
 
@@ -128,7 +126,7 @@ class CalterelBusScene
         school.pedXingPoint = Go("PedXing", go.transform, new Vector3(1.5f, 0.5f)).transform;
         school.schoolPoint = Go("Door", go.transform, new Vector3(4, 1)).transform;
         school.busPosition = Go("BusPosition", go.transform, new Vector3(-2, 1.5f)).transform;
-        school.uiEndGamePrefab = EndScreenTemp();
+        school.uiEndGamePrefab = EndScreenScene.Prefab();
         return school;
     }
 
@@ -217,8 +215,6 @@ class CalterelBusScene
         box.isTrigger = trigger;
         return box;
     }
-
-    static GameObject EndScreenTemp() { var go = Go("UIEndGame"); go.AddComponent<UIEndGame>().enabled = false; return Resources.Asset(go); }
 
     static Transform Prefab(GameObject go) { return Resources.Asset(go).transform; }
 }

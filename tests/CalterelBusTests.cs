@@ -56,6 +56,8 @@ public class CalterelBusTests
         Assert.Equal(new[] { 0f, 0f, 0f, 0.8f, 0f, 0f, 0f }, spline.nodes.Select(n => n.position.y));
         Assert.Equal(102, s.land.terrainCollider.points.Length);
         Assert.True(s.land.roadExtrusion.mf.sharedMesh.vertexCount > 0);
+        Assert.Equal(16, s.land.propsParent.childCount);   // 2 trees, 2 grass, 2 clouds, 3 ground and 3 sky events, a kid stop, the last stop, crossing and school
+        Assert.Equal(12, s.land.rainSplashesParent.childCount);
         AvatarController kid = Assert.Single(Object.FindObjectsOfType<AvatarController>());
         Assert.Equal(spline.nodes[3].position + new Vector3(0, 1.2f), kid.transform.position);
         Assert.Equal(spline.nodes[5].position, Object.FindObjectOfType<SchoolController>().transform.position);
@@ -91,12 +93,15 @@ public class CalterelBusTests
         Drag(bus.transform.position + Vector3.left * 1.5f, new Vector3(52, 1.5f), 30);
         Release();
         Assert.Equal(0f, Shader.GetGlobalFloat("_RainGlobalAlpha"));
+        Assert.False(s.land.rainController.RainDropsGO.activeSelf);
         Assert.Equal(47.5f, bus.transform.position.x, 0);
         EngineLoop.Run(16f);
         Assert.False(kid.gameObject.activeSelf);
         Assert.False(bus.enabled);
-        UIEndGame end = GameObject.Find("UIEndGame(Clone)").GetComponentInChildren<UIEndGame>();
-        Assert.Equal(2, end.coinsToGain);
+        Assert.Same(Object.FindObjectOfType<SchoolController>().transform, kid.transform.parent);
+        Assert.Equal(2, Object.FindObjectOfType<UIEndGame>().coinsToGain);
+        Assert.Equal(2, AccountManager.Instance.CurrentKid.state.currentKidCurrency);
+        Assert.False(ClassroomAvatarSave.Instance.isCalterelBus);
         Assert.Empty(Debug.exceptions);
     }
 
@@ -260,6 +265,26 @@ public class CalterelBusTests
         Near((start - s.bus.transform.position) * 0.5f, GameObject.Find("Hills").transform.localPosition);
         EngineLoop.Run(4f);
         Assert.False(plane.airPlaneGO.activeSelf);
+        Assert.Empty(Debug.exceptions);
+    }
+
+    [Fact]
+    public void WithNoKidsAboardTheSchoolShowsTheEndScreenWithoutCoins()
+    {
+        CalterelBusScene s = Open(() =>
+        {
+            CalterelBusScene scene = CalterelBusScene.Base(new Vector3(0, 1.5f), new Vector3(0, 3, -10), 10);
+            CalterelBusScene.School(new Vector3(4, 0));
+            return scene;
+        });
+        Drag(new Vector3(-1.5f, 1.5f), new Vector3(3, 1.5f), 10);
+        Release();
+        Assert.Equal(1.5f, s.bus.transform.position.x, 0);
+        EngineLoop.Run(10f);
+        Near(new Vector3(2, 1.5f), s.bus.transform.position);   // off the ground: set down at the school's bus spot
+        Assert.False(s.cam.gameObject.activeSelf);
+        Assert.Equal(0, Object.FindObjectOfType<UIEndGame>().coinsToGain);
+        Assert.Equal(0, AccountManager.Instance.CurrentKid.state.currentKidCurrency);
         Assert.Empty(Debug.exceptions);
     }
 }
