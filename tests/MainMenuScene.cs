@@ -10,7 +10,6 @@ using UnityEngine.UI;
 class MainMenuScene
 {
     public const string Name = "WheelsOnTheBusMainMenu";
-    public static readonly string[] OtherScenes = { "WheelsOnTheBus", "WheelsOnTheBusLevelSelection", "CalterelBus", "ServiceStation", "Customization" };
 
     public UIMainMenu menu;
     public SceneLoader loader;
@@ -18,7 +17,7 @@ class MainMenuScene
     public TreeBirds tree;
     public LogoChanger logo;
 
-    /// <summary>Registers the scene (and empty stand-ins for the scenes it opens), loads it, runs a frame.</summary>
+    /// <summary>Registers the scene (and empty scenes it opens), loads it, runs a frame.</summary>
     public static MainMenuScene Load()
     {
         var scene = new MainMenuScene();
@@ -29,7 +28,8 @@ class MainMenuScene
         GameObject bus = EndScreenScene.BusPrefab();
         GameObject popup = PurchasePopup.Prefab();
         SceneManager.Register(Name, () => scene.Build(bus, popup));
-        foreach (string other in OtherScenes) SceneManager.Register(other, () => { });
+        foreach (string other in new[] { "WheelsOnTheBus", "WheelsOnTheBusLevelSelection", "CalterelBus" })
+            SceneManager.Register(other, () => { });
         SceneManager.LoadScene(Name);
         EngineLoop.Frame();
         return scene;
@@ -53,18 +53,14 @@ class MainMenuScene
         menu.buttonsAnimator = EndScreenScene.Child(canvas, "Buttons").AddComponent<Animator>();
         Button(canvas, "NurseryRhyme").onClick.AddPersistentListener(menu, "StartNurseryRhyme");
         Button(canvas, "LevelSelection").onClick.AddPersistentListener(loader, "OnButtonClicked", "WheelsOnTheBusLevelSelection");
-        Button calterel = Button(canvas, "Calterel");
-        calterel.onClick.AddPersistentListener(loader, "SetCalterelBusMode", true);
-        calterel.onClick.AddPersistentListener(loader, "OnButtonClicked", "CalterelBus");
-        Button(canvas, "Service").onClick.AddPersistentListener(loader, "OnButtonClicked", "ServiceStation");
-        Button(canvas, "Custom").onClick.AddPersistentListener(loader, "OnButtonClicked", "Customization");
-        menu.calterelBtn = calterel.gameObject;
-        menu.serviceBtn = canvas.transform.Find("Service").gameObject;
-        menu.customBtn = canvas.transform.Find("Custom").gameObject;
+        menu.calterelBtn = Button(canvas, "Calterel").gameObject;
+        menu.calterelBtn.GetComponent<Button>().onClick.AddPersistentListener(loader, "SetCalterelBusMode", true);
+        menu.calterelBtn.GetComponent<Button>().onClick.AddPersistentListener(loader, "OnButtonClicked", "CalterelBus");
+        menu.serviceBtn = Button(canvas, "Service").gameObject;
+        menu.customBtn = Button(canvas, "Custom").gameObject;
         menu.lockedCalterel = EndScreenScene.Child(menu.calterelBtn, "Locked");
         menu.lockedService = EndScreenScene.Child(menu.serviceBtn, "Locked");
         menu.lockedCustom = EndScreenScene.Child(menu.customBtn, "Locked");
-        canvas.AddComponent<MainMenuManager>().lockedButtons = new System.Collections.Generic.List<GameObject> { menu.lockedCalterel, menu.lockedService, menu.lockedCustom };
         menu.unlockButton = Button(canvas, "Unlock").gameObject;
         menu.unlockButton.GetComponent<Button>().onClick.AddPersistentListener(menu, "ToggleInAppPopUp");
         Button(canvas, "Restore").onClick.AddPersistentListener(menu, "RestorePurchases");
@@ -82,7 +78,7 @@ class MainMenuScene
         menu.wheelsOnTheBusSong.clip = AudioClip.Create("WheelsOnTheBus", 44100 * 60, 2, 44100, false);
         menu.wheelsOnTheBusSong.loop = true;
 
-        // The bus stand: a tap bounces the bus and honks; drawn over the tree.
+        // The bus stand, drawn over the tree.
         busParent = new GameObject("BusParent").transform;
         busParent.position = new Vector3(-2, -2, 0);
         busParent.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(4, 2);
@@ -108,7 +104,7 @@ class MainMenuScene
         loader.objectsToDisable = new[] { canvas, busParent.gameObject, tree.gameObject };
     }
 
-    /// <summary>A click as a player makes it: the mouse held at the world point one frame, released the next.</summary>
+    /// <summary>A click: the mouse held at the world point one frame, released the next.</summary>
     public static void Click(Vector3 worldPoint)
     {
         Vector3 screen = Camera.main.WorldToScreenPoint(worldPoint);

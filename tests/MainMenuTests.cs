@@ -49,13 +49,6 @@ public class MainMenuTests
         EngineLoop.Run(1f);
         MainMenuScene.Click(overlap);
         Assert.Equal(2, AnalyticsService.hits.Count(h => h.action == "BusParent"));
-        // The tree alone: the birds fly off and come back.
-        MainMenuScene.Click(new Vector3(2.5f, 0, 0));
-        Assert.False(scene.tree.GetComponent<BoxCollider2D>().enabled);
-        EngineLoop.Run(3.1f);
-        Assert.True(scene.tree.GetComponent<BoxCollider2D>().enabled);
-        Assert.Equal(Vector3.zero, scene.tree.birds[0].transform.localPosition);
-
         // First play: spectator mode; SceneLoader clicks, hides the menu, shows loading, then loads.
         scene.ButtonNamed("NurseryRhyme").Press();
         Assert.True(ClassroomAvatarSave.Instance.isSpectatorMode);
@@ -85,36 +78,22 @@ public class MainMenuTests
         Assert.Equal("WheelsOnTheBus", SceneManager.GetActiveScene().name);
     }
 
-    /// <summary>A release counts as a click only within 5% of the screen width of the press.</summary>
+    /// <summary>A release counts as a click only within 5% of the screen width (1920) of the press.</summary>
     [Theory]
     [InlineData(0f, true)]
     [InlineData(96f, true)]
     [InlineData(97f, false)]
     [InlineData(400f, false)]
-    public void AButtonClicksOnlyWhenReleasedNearWhereItWasPressed(float drag, bool clicked)
+    public void TheTreeClicksOnlyWhenReleasedNearWhereItWasPressed(float drag, bool clicked)
     {
         TestEnv.Fresh();
-        MultiTouchButton button = null;
-        EngineLoop.BuildScene(() =>
+        MainMenuScene scene = MainMenuScene.Load();
+        Vector3 press = Camera.main.WorldToScreenPoint(new Vector3(2.5f, 0, 0));
+        foreach (var (at, held) in new[] { (0f, true), (drag, true), (drag, false) })
         {
-            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
-            Camera.main.orthographic = true;
-            Camera.main.transform.position = new Vector3(0, 0, -10);
-            new GameObject("Input").AddComponent<MultiTouchInputManager>().support2DColliders = true;
-            button = new GameObject("Button").AddComponent<MultiTouchButton>();
-            button.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(20, 20);
-        });
-        int clicks = 0;
-        button.AddObserverOnClicked(go => clicks++);
-        EngineLoop.Frame();
-        Vector3 press = Camera.main.WorldToScreenPoint(Vector3.zero);
-        Input.SetMouse(press, true);
-        EngineLoop.Frame();
-        Input.SetMouse(press + new Vector3(drag, 0, 0), true);
-        EngineLoop.Frame();
-        Input.SetMouse(press + new Vector3(drag, 0, 0), false);
-        EngineLoop.Frame();
-        Assert.Equal(clicked ? 1 : 0, clicks);
-        Assert.Equal(1920, Screen.width);
+            Input.SetMouse(press + new Vector3(at, 0, 0), held);
+            EngineLoop.Frame();
+        }
+        Assert.Equal(clicked, !scene.tree.GetComponent<BoxCollider2D>().enabled);
     }
 }

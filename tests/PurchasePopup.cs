@@ -23,37 +23,33 @@ static class PurchasePopup
         iap.animator = root.AddComponent<Animator>();
         iap.inAppPopup = root;
 
-        GameObject slides = EndScreenScene.Child(root, "Illustrations");           // child 0
+        GameObject slides = Child(root, "Illustrations");           // child 0
         var slider = slides.AddComponent<IllustrationsSlider>();
-        slides.AddComponent<BoxCollider2D>().size = new Vector2(6, 4);
         slider.inAppAnimator = iap.animator;
-        slider.illustrationOneStartPos = EndScreenScene.Child(slides, "OneStart").transform;
-        slider.illustrationTwoStartPos = EndScreenScene.Child(slides, "TwoStart").transform;
-        slider.illustrationTwoStartPos.position = new Vector3(10, 0, 0);
-        slider.illustrationSlideOutPos = EndScreenScene.Child(slides, "SlideOut").transform;
-        slider.illustrationSlideOutPos.position = new Vector3(-10, 0, 0);
-        slider.illustrationSlideInPos = EndScreenScene.Child(slides, "SlideIn").transform;
-        slider.illustrationSlideInPos.position = new Vector3(10, 0, 0);
-        slider.illustrationOne = EndScreenScene.Child(slides, "IllustrationOne");
+        slider.illustrationOneStartPos = Child(slides, "OneStart").transform;
+        slider.illustrationTwoStartPos = Child(slides, "TwoStart").transform;
+        slider.illustrationSlideOutPos = Child(slides, "SlideOut").transform;
+        slider.illustrationSlideInPos = Child(slides, "SlideIn").transform;
+        slider.illustrationOne = Child(slides, "IllustrationOne");
         slider.illustrationOne.AddComponent<Image>();
-        slider.illustrationTwo = EndScreenScene.Child(slides, "IllustrationTwo");
+        slider.illustrationTwo = Child(slides, "IllustrationTwo");
         slider.illustrationTwo.AddComponent<Image>();
-        slider.illustrationTwo.transform.position = new Vector3(10, 0, 0);
         for (int i = 0; i < 4; i++)
         {
             slider.illustrations.Add(new Sprite { name = "illustration" + i });
-            slider.illustrationsDots.Add(EndScreenScene.Child(slides, "Dot" + i).AddComponent<Image>());
+            slider.illustrationsDots.Add(Child(slides, "Dot" + i).AddComponent<Image>());
         }
         iap.illustationSlider = slider;
 
-        iap.priceText = EndScreenScene.Child(root, "Price").AddComponent<Text>();  // child 1
-        iap.badConnectionMessage = EndScreenScene.Child(root, "BadConnection");    // child 2
-        iap.IAPMessage = EndScreenScene.Child(root, "IAPMessage");                 // child 3
-        EndScreenScene.Child(root, "RestoreFailed").SetActive(false);              // child 4
+        iap.priceText = Child(root, "Price").AddComponent<Text>();  // child 1
+        iap.badConnectionMessage = Child(root, "BadConnection");    // child 2
+        Button(iap.badConnectionMessage, "Retry").onClick.AddPersistentListener(iap, "Retry");
+        iap.IAPMessage = Child(root, "IAPMessage");                 // child 3
+        Child(root, "RestoreFailed").SetActive(false);              // child 4
 
-        GameObject gate = EndScreenScene.Child(root, "AgeGate");
+        GameObject gate = Child(root, "AgeGate");
         var age = gate.AddComponent<AgeVerification>();
-        age.answerText = EndScreenScene.Child(gate, "Answer").AddComponent<Text>();
+        age.answerText = Child(gate, "Answer").AddComponent<Text>();
         for (int d = 0; d <= 9; d++)
             Button(gate, "Digit" + d).onClick.AddPersistentListener(age, "AddDigit", d);
         Button(gate, "Validate").onClick.AddPersistentListener(age, "Validate");
@@ -75,8 +71,10 @@ static class PurchasePopup
         gate.Find("Validate").GetComponent<Button>().Press();
     }
 
+    static GameObject Child(GameObject parent, string name) { return EndScreenScene.Child(parent, name); }
+
     static Button Button(GameObject parent, string name)
     {
-        return EndScreenScene.Child(parent, name).AddComponent<Button>();
+        return Child(parent, name).AddComponent<Button>();
     }
 }

@@ -40,9 +40,17 @@ public class PurchaseTests
         Assert.Equal("illustration1", iap.illustationSlider.illustrationOne.GetComponent<Image>().sprite.name);
         Assert.Equal(Color.white, iap.illustationSlider.illustrationsDots[0].color);
 
-        // A child's answer closes the gate without asking the store.
-        Press(popup, "Buy");
+        // Without a connection buying shows the message; once connected, retry hides it and buying
+        // opens the gate, which a child's answer closes without asking the store.
         GameObject gate = popup.transform.Find("AgeGate").gameObject;
+        AppStore.connected = false;
+        Press(popup, "Buy");
+        Assert.True(iap.badConnectionMessage.activeSelf);
+        Assert.False(gate.activeSelf);
+        AppStore.connected = true;
+        Press(popup, "BadConnection/Retry");
+        Assert.False(iap.badConnectionMessage.activeSelf);
+        Press(popup, "Buy");
         Assert.True(gate.activeSelf);
         PurchasePopup.AnswerGate(popup, DateTime.Now.Year - 6);
         Assert.False(gate.activeSelf);
@@ -82,20 +90,6 @@ public class PurchaseTests
         EngineLoop.Run(1.1f);
         Assert.True(Unlocked(scene));
         Assert.Empty(Debug.exceptions);
-    }
-
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void BuyingOpensTheAgeGateOnlyWhenTheStoreIsConnected(bool connected)
-    {
-        TestEnv.Fresh();
-        AppStore.connected = connected;
-        GameObject popup = OpenPopup(MainMenuScene.Load());
-        EngineLoop.Frame();
-        Press(popup, "Buy");
-        Assert.Equal(connected, popup.transform.Find("AgeGate").gameObject.activeSelf);
-        Assert.Equal(!connected, popup.GetComponent<IapManager>().badConnectionMessage.activeSelf);
     }
 
     /// <summary>The paid modes follow the stored hash on the menu and the end screen alike.</summary>
