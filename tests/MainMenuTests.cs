@@ -44,7 +44,7 @@ public class MainMenuTests
         Assert.True(bus.GetComponent<Rigidbody2D>().velocity.y > 0);
         Assert.NotNull(scene.busParent.GetComponent<iTween>());
         MainMenuScene.Click(overlap);
-        Assert.Single(AnalyticsService.hits.Where(h => h.action == "BusParent"));
+        Assert.Single(AnalyticsService.hits, h => h.action == "BusParent");
         Assert.True(scene.tree.GetComponent<BoxCollider2D>().enabled);
         EngineLoop.Run(1f);
         MainMenuScene.Click(overlap);
