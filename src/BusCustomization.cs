@@ -107,6 +107,7 @@ public class BusCustomization : MonoBehaviour {
 						
 						newSticker.transform.localPosition = AccountManager.Instance.CurrentKid.state.stickerPositions[i];
 						newSticker.GetComponent<DragableStickers>().customRef = customizationGO;
+						newSticker.GetComponent<DragableStickers>().stickerIndex = i;
 						placedStickers[i] = true;
 						
 						if (currentScene.name == "WheelsOnTheBusLevelSelection"){
