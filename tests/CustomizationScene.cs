@@ -210,7 +210,6 @@ class CustomizationScene
         var ui2D = Go("UI2D", canvas);
         var ui3D = Go("UI3D", canvas);
         ui3D.SetActive(false);
-        c.uiToActivate2D = new[] { ui2D };
         c.uiToActivate3D = new[] { ui3D };
         s.nextSection = Btn("NextSection", ui2D.transform, section, "NextScroll");
         section.paintScroll = Go("PaintScroll", ui2D.transform);
@@ -219,6 +218,8 @@ class CustomizationScene
         section.tireScroll.SetActive(false);
         section.stickerScroll.SetActive(false);
         c.TwoDScrolls = new[] { section.paintScroll, section.tireScroll, section.stickerScroll };
+        // Back in 2D the paint section shows again (the section ring restarts from it).
+        c.uiToActivate2D = new[] { ui2D, section.paintScroll };
         c.paintButtons = s.Items("PaintBus", section.paintScroll.transform, 8);
         c.tireButtons = s.Items("ChangeTire", section.tireScroll.transform, 8);
         c.stickerButtons = s.Items("BuySticker", section.stickerScroll.transform, 8);

@@ -111,6 +111,7 @@ public class CustomizationTests
     [InlineData("ChangeTire", 4, 30)]
     [InlineData("ChangeSteeringWheel", 3, 10)]
     [InlineData("ChangeSteeringWheel", 3, 30)]
+    [InlineData("ChangeBobbleHead", 2, 10)]
     [InlineData("ChangeBobbleHead", 2, 30)]
     [InlineData("ChangeDecoration", 1, 10)]
     [InlineData("ChangeDecoration", 1, 30)]
@@ -132,18 +133,26 @@ public class CustomizationTests
         Assert.Equal(bought, unlocked[index]);
         Assert.Equal(bought ? 1 : 0, unlocked.Skip(1).Count(u => u));
         Assert.Equal(bought ? coins - CustomizationScene.Price : coins, State.currentKidCurrency);
-        string applied = kind == "ChangeTire" ? (s.bus2D.wheelRenderers[0].GetComponent<SkinnedMeshRenderer>().material.mainTexture?.name ?? "")
-            : kind == "ChangeSteeringWheel" ? c.wheelLit.name : kind == "ChangeBobbleHead" ? c.bobbleHead?.name ?? "" : c.decoration?.name ?? "";
-        Assert.Equal(bought, applied.Contains(index.ToString()));
+        // The item shown: the wheels' texture or the cockpit part, named after its index.
+        bool Shown(CustomizationScene sc)
+        {
+            Customization cu = sc.custom;
+            Object shown = kind == "ChangeTire" ? sc.bus2D.wheelRenderers[0].GetComponent<SkinnedMeshRenderer>().material.mainTexture
+                : kind == "ChangeSteeringWheel" ? cu.wheelLit : kind == "ChangeBobbleHead" ? cu.bobbleHead : (Object)cu.decoration;
+            return shown != null && shown.name.Contains(index.ToString());
+        }
+        Assert.Equal(bought, Shown(s));
         if (kind == "ChangeSteeringWheel") Assert.Same(c.wheelLit, c.busDrivingRef.steeringWheel);
 
-        // Back in 2D, then entering again: the bought button has lost its price and lock.
+        // Back in 2D, then entering again: the bought button has lost its price and lock, the item shows.
         if (cockpit) s.toggle.Press();
         Assert.True(Camera.main.orthographic);
+        Assert.True(s.custom.TwoDScrolls[cockpit ? 0 : 1].activeInHierarchy);
         s = Load("Customization");
         item = s.buttons[kind][index].GetComponent<UnlockableObject>();
         Assert.Equal(bought, item.isUnlocked);
         Assert.Equal(!bought, item.priceTab.activeSelf);
+        Assert.Equal(bought, Shown(s));
         Assert.Empty(Debug.exceptions);
     }
 
