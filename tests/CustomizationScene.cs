@@ -54,10 +54,10 @@ class CustomizationScene
             Resources.Register("Decorations/Decoration" + i, new GameObject("Decoration" + i));
         }
         Resources.Register("UILoading/UILoading", new GameObject("UILoading"));
-        SceneManagement_Register();
+        RegisterScenes();
     }
 
-    static void SceneManagement_Register()
+    static void RegisterScenes()
     {
         UnityEngine.SceneManagement.SceneManager.Register("Customization", () => Current = Build());
         // Another screen showing the kid's bus (as the main menu and the FPS level do).
