@@ -205,7 +205,9 @@ class CustomizationScene
         c.toggleBtnImage = Img("Icon", s.toggle.transform);
         c.outsideBusIcon = new Sprite { name = "outside" };
         c.insideBusIcon = new Sprite { name = "inside" };
-        s.home = Btn("Home", canvas, Go("SceneLoader").AddComponent<SceneLoader>(), "OnButtonClicked", "WheelsOnTheBusMainMenu");
+        var loader = Go("SceneLoader").AddComponent<SceneLoader>();
+        loader.objectsToDisable = new[] { canvas.gameObject };
+        s.home = Btn("Home", canvas, loader, "OnButtonClicked", "WheelsOnTheBusMainMenu");
 
         var ui2D = Go("UI2D", canvas);
         var ui3D = Go("UI3D", canvas);

@@ -95,8 +95,9 @@ public class CustomizationTests
 
         // Home: the main menu's bus and the FPS bus show the saved look.
         s.home.Press();
-        CustomizationScene other = Load("WheelsOnTheBusMainMenu");
         EngineLoop.Run(0.5f);
+        CustomizationScene other = CustomizationScene.Current;
+        Assert.NotSame(s, other);
         Assert.Equal("WheelsOnTheBusMainMenu", SceneManager.GetActiveScene().name);
         Assert.Equal(CustomizationScene.Colors[3].mainColor, other.bus2D.primaryHullcolor[0].color);
         Transform restored = Sticker(other.bus2D, 2);
