@@ -338,7 +338,7 @@ namespace UnityEngine
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); co.stack.Clear(); break; }
                 if (co.done) return;
-                if (!more) { if (co.stack.Count > 0) co.stack.Pop(); continue; }
+                if (!more) { co.stack.Pop(); continue; }
                 object y = top.Current;
                 if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 if (y is WaitForSeconds w) { co.waitSeconds = Math.Max(w.seconds, 1e-6f); co.resumeAt = Time.time + w.seconds; }
