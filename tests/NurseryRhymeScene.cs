@@ -20,9 +20,10 @@ class NurseryScene
     public WheelsOnTheBusUIProgression stars;
     public Button languageButton;
     public GameObject bus, hand, lightCam, scannerCam;
+    public Collider2D hull, tree;
+    public Transform steeringWheel;
     public BusWipers wipers;
     public BusStop stop;
-    public BusBump bump;
     public BusHorn horn;
     public LightScene lightRoom;
     public ScannerScene scanner;
@@ -32,26 +33,32 @@ class NurseryScene
 
     public int Verse { get { return manager.GetComponent<Animator>().GetInteger("SceneIndex"); } }
 
-    public static GameObject Go(string name, Transform parent = null, float x = 0, float y = 0)
+    static GameObject Go(string name, Component parent = null, float x = 0, float y = 0, bool active = true)
     {
         var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
+        go.transform.SetParent(parent ? parent.transform : null, false);
         go.transform.localPosition = new Vector3(x, y, 0);
+        go.SetActive(active);
         return go;
     }
 
-    static GameObject Cam(string name, Transform parent)
+    static T Add<T>(string name, Component parent = null, float x = 0, float y = 0) where T : Component
     {
-        GameObject go = Go(name, parent);
-        go.tag = "MainCamera";
-        go.transform.position = new Vector3(0, 0, -10);
-        go.AddComponent<Camera>().orthographic = true;
-        return go;
+        return Go(name, parent, x, y).AddComponent<T>();
+    }
+
+    static GameObject Cam(string name, Component parent)
+    {
+        Camera cam = Add<Camera>(name, parent);
+        cam.tag = "MainCamera";
+        cam.transform.position = new Vector3(0, 0, -10);
+        cam.orthographic = true;
+        return cam.gameObject;
     }
 
     static AudioClip Sound(string name, float seconds = 1f) { return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false); }
 
-    static Transform[] Slots(Transform parent, int count, float x, float dx, float y)
+    static Transform[] Slots(Component parent, int count, float x, float dx, float y)
     {
         return Enumerable.Range(0, count).Select(i => Go("Slot", parent, x + i * dx, y).transform).ToArray();
     }
@@ -59,12 +66,10 @@ class NurseryScene
     /// <summary>A Spine character: the skeleton (with its animator) and its shadow sprite.</summary>
     static SkeletonAnimator Skel(GameObject owner, IEnumerable<string> skins, string[] slots = null)
     {
-        GameObject spine = Go("Spine", owner.transform);
-        spine.AddComponent<Animator>();
-        var skel = spine.AddComponent<SkeletonAnimator>();
+        var skel = Add<Animator>("Spine", owner.transform).gameObject.AddComponent<SkeletonAnimator>();
         skel.skeletonDataAsset = new SkeletonDataAsset { skinNames = skins.ToArray(), slotNames = slots ?? new string[0] };
         skel.initialSkinName = skins.First();
-        Go("Shadow", owner.transform).AddComponent<SpriteRenderer>();
+        Add<SpriteRenderer>("Shadow", owner.transform);
         return skel;
     }
 
@@ -73,8 +78,8 @@ class NurseryScene
         return new Scene { actionNumberToComplete = actions, interactionColliders = new BoxCollider2D[0], OnStartIntro = new UnityEvent(), OnStartLoop = new UnityEvent(), OnStartTuto = new UnityEvent(), OnTriggerAction = new UnityEvent(), OnStartOutro = new UnityEvent() };
     }
 
-    /// <summary>A tap target of a verse: its collider, tapped `times` to complete the verse; its click
-    /// tells the manager and the returned event runs the action.</summary>
+    /// <summary>A tap target of a verse, tapped `times` to complete it: its click tells the manager and
+    /// runs the action wired to the returned event.</summary>
     UnityEvent Tappable(int verse, GameObject go, int times = 1)
     {
         var box = go.AddComponent<BoxCollider2D>();
@@ -87,17 +92,13 @@ class NurseryScene
         return click;
     }
 
-    /// <summary>Placeholder sung clips {song}Audio/{language}/c{n}, each Clip seconds long.</summary>
-    static void RegisterClips(string song, int count)
-    {
-        foreach (string language in new[] { "en", "fr", "es", "zh" })
-            for (int i = 0; i < count; i++) Resources.Register(song + "Audio/" + language + "/c" + i, Sound(language + i, Clip));
-    }
-
-    /// <summary>What both songs' scenes hold: the GameManager, lyrics, language button, stars, input.</summary>
+    /// <summary>What both songs' scenes hold: the GameManager with its placeholder sung clips
+    /// ({song}Audio/{language}/c{n}), lyrics, language button, stars, input, end screen.</summary>
     void Song(string song, int[] actions)
     {
-        RegisterClips(song, actions.Length * 2);
+        string[] languages = { "en", "fr", "es", "zh" };
+        foreach (string language in languages)
+            for (int i = 0; i < actions.Length * 2; i++) Resources.Register(song + "Audio/" + language + "/c" + i, Sound(language + i, Clip));
         GameObject gm = Go("GameManager");
         gm.AddComponent<Animator>();
         gm.AddComponent<AudioSource>();
@@ -108,57 +109,44 @@ class NurseryScene
         manager.loopClip = Sound("loop", 2f);
         manager.outroDelay = 2.5f;
         manager.endGameDelay = 1f;
-        manager.lyricsAudioSourceOne = Go("LyricsOne", gm.transform).AddComponent<AudioSource>();
-        manager.lyricsAudioSourceTwo = Go("LyricsTwo", gm.transform).AddComponent<AudioSource>();
-        foreach (string language in new[] { "en", "fr", "es", "zh" })
-            manager.languagesList.Add(new NurseryLanguage { currentLanguage = language, buttonSprite = new Sprite { name = language }, buttonSpriteShadow = new Sprite() });
+        manager.lyricsAudioSourceOne = Add<AudioSource>("LyricsOne", gm.transform);
+        manager.lyricsAudioSourceTwo = Add<AudioSource>("LyricsTwo", gm.transform);
+        manager.languagesList.AddRange(languages.Select(l => new NurseryLanguage { currentLanguage = l, buttonSprite = new Sprite { name = l } }));
         manager.sceneList.AddRange(actions.Select(NewVerse));
         manager.sceneLoaderRef = EndScreenScene.Loader();
         manager.uiEndGame = EndScreenScene.Prefab();
         EndScreenScene.InputManager().support2DColliders = true;
 
-        GameObject lyricsGo = Go("Lyrics");
-        text = lyricsGo.AddComponent<TextMeshProUGUI>();
-        lyrics = manager.lyricsTimeStamps = lyricsGo.AddComponent<NurseryLyricsTimeStamps>();
+        text = Add<TextMeshProUGUI>("Lyrics");
+        lyrics = manager.lyricsTimeStamps = text.gameObject.AddComponent<NurseryLyricsTimeStamps>();
         lyrics.nurseryRef = manager;
         lyrics.normalFont = new TMP_FontAsset { name = "normal" };
         lyrics.pinYinFont = new TMP_FontAsset { name = "pinyin" };
-        lyrics.normalMat = new Material(Shader.Find("normal"));
-        lyrics.chineseMat = new Material(Shader.Find("chinese"));
 
         GameObject languageRoot = Go("LanguageButton");
-        manager.languagesButtonBackground = Go("Shadow", languageRoot.transform).AddComponent<Image>();
-        manager.languagesButton = Go("Flag", languageRoot.transform).AddComponent<Image>();
+        manager.languagesButtonBackground = Add<Image>("Shadow", languageRoot.transform);
+        manager.languagesButton = Add<Image>("Flag", languageRoot.transform);
         languageButton = manager.languagesButton.gameObject.AddComponent<Button>();
         languageButton.onClick.AddPersistentListener(manager, "ChangeLanguage");
 
-        GameObject ui = Go("UIProgression");
-        ui.AddComponent<Canvas>();
-        stars = manager.uiProgRef = ui.AddComponent<WheelsOnTheBusUIProgression>();
-        stars.starParent = Go("Stars", ui.transform).transform;
-        stars.flyingStarParent = Go("FlyingStars", ui.transform);
-        GameObject star = Go("Star");
-        star.AddComponent<Image>();
-        GameObject flying = Go("FlyingStar");
-        flying.AddComponent<Image>();
-        flying.AddComponent<ParticleSystem>();
-        stars.starPrefab = Resources.Asset(star);
-        stars.flyingStarPrefab = Resources.Asset(flying);
+        stars = manager.uiProgRef = Add<Canvas>("UIProgression").gameObject.AddComponent<WheelsOnTheBusUIProgression>();
+        stars.starParent = Go("Stars", stars).transform;
+        stars.flyingStarParent = Go("FlyingStars", stars);
+        stars.starPrefab = Resources.Asset(Add<Image>("Star").gameObject);
+        stars.flyingStarPrefab = Resources.Asset(Add<Image>("FlyingStar").gameObject);
+        stars.flyingStarPrefab.AddComponent<ParticleSystem>();
         stars.starHaloPrefab = Resources.Asset(Go("Halo"));
         stars.starParticlesPrefab = Resources.Asset(Go("StarParticles"));
         stars.TurnedOnStarSprite = new Sprite { name = "on" };
-        stars.TurnedOffStarSprite = new Sprite { name = "off" };
     }
 
-    static GameObject Hand(Transform parent)
+    static GameObject Hand(Component parent)
     {
-        GameObject hand = Go("TutorialHand", parent, 0, -4);
-        hand.AddComponent<Animator>();
-        TutorialHand tutorial = hand.AddComponent<TutorialHand>();
-        tutorial.handSprite = Go("Sprite", hand.transform);
-        tutorial.clickFinger = Go("Finger", hand.transform);
-        tutorial.clickFinger.AddComponent<Animator>();
-        return hand;
+        TutorialHand hand = Add<TutorialHand>("TutorialHand", parent, 0, -4);
+        hand.gameObject.AddComponent<Animator>();
+        hand.handSprite = Go("Sprite", hand);
+        hand.clickFinger = Add<Animator>("Finger", hand).gameObject;
+        return hand.gameObject;
     }
 
     /// <summary>Verses: 0 wheels, 1 wipers, 2 bus stop (the driver lets kids on), 3 bumps, 4 horn and
@@ -169,40 +157,38 @@ class NurseryScene
         s.Song("WheelsOnTheBus", new[] { 2, 3, 4, 4, 3, 4 });
         List<Scene> v = s.manager.sceneList;
         Transform gm = s.manager.transform;
-        var cams = s.manager.gameObject.AddComponent<WheelsOnTheBusManager>();
+        var cams = gm.gameObject.AddComponent<WheelsOnTheBusManager>();
         Transform outside = (cams.OutsideBusScene = Go("Outside", gm)).transform;
         Transform inside = (cams.InsideBusScene = Go("Inside", gm)).transform;
         cams.SideScrollCamera = Cam("SideScrollCamera", gm);
         cams.BusDriverSeatCamera = Cam("DriverSeatCamera", gm);
         cams.BusCorridorCamera = Cam("CorridorCamera", gm);
-        Mover clouds = Go("Clouds", outside, 0, 4).AddComponent<Mover>();
+        Mover clouds = Add<Mover>("Clouds", outside, 0, 4);
         clouds.MoveDirection = Vector3.left;
         clouds.Speed = 1f;
         clouds.ChunkSize = 100f;
 
         s.bus = Go("Bus", outside);
-        var wheels = Go("BusWheels", outside).AddComponent<BusWheels>();
+        var wheels = Add<BusWheels>("BusWheels", outside);
         wheels.bus = s.bus;
         wheels.tutorialHand = s.hand = Hand(outside);
         wheels.busSound = Sound("bus");
         for (int i = 0; i < 2; i++)
         {
             GameObject wheel = Go("Wheel" + i, s.bus.transform, i * 4 - 2, -1);
-            wheels.highlightedEffect.Add(Go("Glow", wheel.transform));
+            wheels.highlightedEffect.Add(Go("Glow", wheel.transform, active: false));
             s.Tappable(0, wheel).AddPersistentListener(wheels, "AnimateBus", wheel);
         }
         v[0].OnStartTuto.AddPersistentListener(wheels, "HighlightBusWheels", true);
         v[0].OnTriggerAction.AddPersistentListener(wheels, "AnimateBus");
-        GameObject hull = Go("Hull", s.bus.transform, 1, 1.5f);
-        hull.AddComponent<BoxCollider2D>();
-        var busHull = hull.AddComponent<BusHull>();
-        busHull.hornBip = Go("HullBip", hull.transform);
-        busHull.audioSource = hull.AddComponent<AudioSource>();
-        GameObject tree = Go("Tree", outside, 6, 3);
-        tree.AddComponent<BoxCollider2D>();
-        tree.AddComponent<MultiTouchButtonPlayAudio>().tabClips = new[] { Sound("leaves") };
+        var busHull = Add<BusHull>("Hull", s.bus.transform, 1, 1.5f);
+        s.hull = busHull.gameObject.AddComponent<BoxCollider2D>();
+        busHull.hornBip = Go("HullBip", busHull, active: false);
+        busHull.audioSource = busHull.gameObject.AddComponent<AudioSource>();
+        s.tree = Add<BoxCollider2D>("Tree", outside, 6, 3);
+        s.tree.gameObject.AddComponent<MultiTouchButtonPlayAudio>().tabClips = new[] { Sound("leaves") };
 
-        BusStop stop = s.stop = Go("BusStop", outside).AddComponent<BusStop>();
+        BusStop stop = s.stop = Add<BusStop>("BusStop", outside);
         stop.tutorialHand = s.hand;
         stop.driver = Go("Driver", outside, 3, 1);
         stop.driverSkeletonAnimator = Skel(stop.driver, new[] { "Driver", "DriverHighlighted", "DriverBack" });
@@ -213,7 +199,7 @@ class NurseryScene
         stop.doorCollider = door.GetComponent<BoxCollider2D>();
         stop.doorLeft = Go("DoorLeft", door.transform);
         stop.doorRight = Go("DoorRight", door.transform);
-        stop.doorHighlight = Go("DoorGlow", door.transform);
+        stop.doorHighlight = Go("DoorGlow", door.transform, active: false);
         stop.kidsContainer = Go("Kids", outside).transform;
         stop.slotDoor = Go("SlotDoor", outside, -1, 0).transform;
         stop.slotsDriver = Slots(outside, 2, -1, -2, -2);
@@ -222,9 +208,8 @@ class NurseryScene
         stop.kids = Enumerable.Range(0, 5).Select(i => Go(kidSkins[i % 4] + (i < 4 ? "" : "b"), stop.kidsContainer, 4 + i, -2)).ToArray();
         foreach (GameObject kid in stop.kids) Skel(kid, new[] { kid.name + "Back", kid.name });
         stop.teacher = Go("Teacher", outside, 9, -2);
-        Go("Spine", stop.teacher.transform).AddComponent<Animator>();
-        stop.doorsOpening = Sound("open");
-        stop.doorsClosing = Sound("close");
+        Add<Animator>("Spine", stop.teacher.transform);
+        stop.doorsOpening = stop.doorsClosing = Sound("door");
         v[2].OnStartTuto.AddPersistentListener(stop, "HighlightDriver", true);
         v[2].OnTriggerAction.AddPersistentListener(stop, "KidHopOnTheBus", false);
         v[5].OnStartIntro.AddPersistentListener(stop, "DriverHopOffTheBus");
@@ -233,26 +218,25 @@ class NurseryScene
         v[5].OnStartOutro.AddPersistentListener(stop, "KidsAndTeacherWaving");
 
         GameObject insideHand = Hand(inside);
-        Go("SteeringWheel", inside, 4, -3).AddComponent<BusSteeringWheel>();
-        BusWipers wipers = s.wipers = Go("Wipers", inside).AddComponent<BusWipers>();
+        s.steeringWheel = Add<BusSteeringWheel>("SteeringWheel", inside, 4, -3).transform;
+        BusWipers wipers = s.wipers = Add<BusWipers>("Wipers", inside);
         GameObject glass = Go("Windshield", inside, 0, 3);
         s.Tappable(1, glass, 3).AddPersistentListener(wipers, "AnimateWiper", true);
         wipers.wiperCollider = glass.GetComponent<BoxCollider2D>();
         wipers.wiperLeft = Go("WiperLeft", glass.transform);
         wipers.wiperRight = Go("WiperRight", glass.transform);
-        wipers.windshieldInactiveHighlight = Go("GlassGlow", glass.transform);
+        wipers.windshieldInactiveHighlight = Go("GlassGlow", glass.transform, active: false);
         wipers.tutorialHand = insideHand;
         wipers.blotSlots = Slots(glass.transform, 2, -1, 2, 0);
-        GameObject blot = Go("Blot");
-        blot.AddComponent<SpriteRenderer>();
-        Go("Splash", blot.transform).AddComponent<ParticleSystem>();
-        wipers.blotPrefabs = new[] { Resources.Asset(blot) };
+        var blot = Add<SpriteRenderer>("Blot");
+        Add<ParticleSystem>("Splash", blot);
+        wipers.blotPrefabs = new[] { Resources.Asset(blot.gameObject) };
         wipers.wiperSound = Sound("wiper");
         v[1].OnStartIntro.AddPersistentListener(wipers, "SpawnBlot");
         v[1].OnStartTuto.AddPersistentListener(wipers, "HighlightWipers", true);
         v[1].OnTriggerAction.AddPersistentListener(wipers, "AnimateWiper", false);
 
-        BusBump bump = s.bump = Go("Bumps", inside).AddComponent<BusBump>();
+        BusBump bump = Add<BusBump>("Bumps", inside);
         bump.cam = cams.BusCorridorCamera;
         bump.tutorialHand = insideHand;
         bump.characters = kidSkins.Select((name, i) => Go(name, inside, i * 2 - 3, 0)).ToList();
@@ -264,20 +248,19 @@ class NurseryScene
         v[3].OnStartTuto.AddPersistentListener(bump, "HighlightCharactersHead", true);
         v[3].OnTriggerAction.AddPersistentListener(bump, "AnimateBumps");
 
-        BusHorn horn = s.horn = Go("HornControl", inside).AddComponent<BusHorn>();
+        BusHorn horn = s.horn = Add<BusHorn>("HornControl", inside);
         horn.hornButton = Go("Horn", inside, 0, -3);
         UnityEvent honk = s.Tappable(4, horn.hornButton, 3);
         honk.AddPersistentListener(horn, "AnimateHornButton", true);
         honk.AddPersistentListener(horn, "AnimateHen");
         horn.hornCollider = horn.hornButton.GetComponent<BoxCollider2D>();
-        horn.hornBip = Go("HornBip", horn.hornButton.transform);
-        horn.hornButtonNormal = Go("Normal", horn.hornButton.transform).AddComponent<SpriteRenderer>();
-        horn.hornButtonShadow = Go("Shadow", horn.hornButton.transform).AddComponent<SpriteRenderer>();
-        horn.hornHighlight = Go("HornGlow", horn.hornButton.transform);
+        horn.hornBip = Go("HornBip", horn.hornButton.transform, active: false);
+        horn.hornButtonNormal = Add<SpriteRenderer>("Normal", horn.hornButton.transform);
+        horn.hornButtonShadow = Add<SpriteRenderer>("Shadow", horn.hornButton.transform);
+        horn.hornHighlight = Go("HornGlow", horn.hornButton.transform, active: false);
         horn.audioSource = horn.hornButton.AddComponent<AudioSource>();
         horn.tutorialHand = insideHand;
-        horn.hens = Enumerable.Range(0, 3).Select(i => Go("Hen" + i, inside, i - 7, -1)).ToArray();
-        foreach (GameObject hen in horn.hens) hen.AddComponent<Animator>();
+        horn.hens = Enumerable.Range(0, 3).Select(i => Add<Animator>("Hen" + i, inside, i - 7, -1).gameObject).ToArray();
         horn.henMovePositions = Slots(inside, 3, 0, 4, -1);
         v[4].OnStartTuto.AddPersistentListener(horn, "HighlightHornButton", true);
         v[4].OnTriggerAction.AddPersistentListener(horn, "AnimateHornButton", false);
@@ -292,44 +275,40 @@ class NurseryScene
         s.Song("HeadNShoulders", new[] { 1, 1, 1, 1 });
         List<Scene> v = s.manager.sceneList;
         var rooms = s.manager.gameObject.AddComponent<HeadNShouldersManager>();
-        rooms.LightRoomCamera = s.lightCam = Cam("LightRoomCamera", s.manager.transform);
-        rooms.ScannerRoomCamera = s.scannerCam = Cam("ScannerRoomCamera", s.manager.transform);
+        rooms.LightRoomCamera = s.lightCam = Cam("LightRoomCamera", s.manager);
+        rooms.ScannerRoomCamera = s.scannerCam = Cam("ScannerRoomCamera", s.manager);
 
-        LightScene light = s.lightRoom = Go("LightRoom").AddComponent<LightScene>();
-        light.lightHalo = Go("Halo", light.transform);
-        light.nurseTransform = Go("Nurse", light.transform, 2, 0).transform;
-        light.nurseAnimator = light.nurseTransform.gameObject.AddComponent<Animator>();
-        GameObject kid = Go("Kid", light.transform);
-        light.kidTransform = kid.transform;
-        light.kidAnimator = kid.AddComponent<Animator>();
-        light.kidSkeletonAnimator = Skel(kid, kidSkins);
-        light.kidStartingPos = Go("KidStart", light.transform, -5, 0).transform;
-        light.kidTargetPos = Go("KidTarget", light.transform, 0, 0).transform;
-        light.skeletonAnimator = Go("Skeleton", light.transform).AddComponent<Animator>();
+        LightScene light = s.lightRoom = Add<LightScene>("LightRoom");
+        light.lightHalo = Go("Halo", light, active: false);
+        light.nurseAnimator = Add<Animator>("Nurse", light, 2, 0);
+        light.nurseTransform = light.nurseAnimator.transform;
+        light.kidAnimator = Add<Animator>("Kid", light);
+        light.kidTransform = light.kidAnimator.transform;
+        light.kidSkeletonAnimator = Skel(light.kidAnimator.gameObject, kidSkins);
+        light.kidStartingPos = Go("KidStart", light, -5, 0).transform;
+        light.kidTargetPos = Go("KidTarget", light).transform;
+        light.skeletonAnimator = Add<Animator>("Skeleton", light);
         v[0].OnStartIntro.AddPersistentListener(light, "Init");
         v[1].OnStartIntro.AddPersistentListener(light, "IncrementStep", light.kidAnimator);
         v[1].OnStartIntro.AddPersistentListener(light, "TriggerNextMove", light.nurseAnimator);
 
-        ScannerScene scanner = s.scanner = Go("ScannerRoom").AddComponent<ScannerScene>();
-        GameObject skeleton = Go("Skeleton", scanner.transform);
-        scanner.skeletonAnimator = skeleton.AddComponent<Animator>();
-        string[] bones = { "Skull", "Body" };
-        foreach (string side in new[] { "L", "R" })
-            bones = bones.Concat("Clavicle ShoulderArmJoint Arm ElbowArmJoint Elbow ElbowForearmJoint Forearm WristArmJoint Hand".Split(' ').Select(b => b + side)).ToArray();
-        foreach (string side in new[] { "L", "R" })
-            bones = bones.Concat("Pelvis Leg Knee Shin Foot".Split(' ').Select(b => b + side)).ToArray();
+        ScannerScene scanner = s.scanner = Add<ScannerScene>("ScannerRoom");
+        scanner.skeletonAnimator = Add<Animator>("Skeleton", scanner);
+        string limbs = "Clavicle ShoulderArmJoint Arm ElbowArmJoint Elbow ElbowForearmJoint Forearm WristArmJoint Hand|Pelvis Leg Knee Shin Foot";
+        IEnumerable<string> bones = new[] { "Skull", "Body" }.Concat(limbs.Split('|').SelectMany(part => new[] { "L", "R" }.SelectMany(side => part.Split(' ').Select(b => b + side))));
         string[] slots = bones.Concat(new[] { "Mouth", "Nose", "Eyes", "EarL", "EarR" }).Select(b => "Skeleton" + b).ToArray();
-        scanner.skeletonSkeletonAnimator = Skel(skeleton, scanner.skeletonSkins, slots);
-        skeleton.AddComponent<ForceSkeletonBonesColor>();
-        scanner.scannerAnimator = Go("Scanner", scanner.transform).AddComponent<Animator>();
-        scanner.boneFollower = Go("Focus", scanner.transform).AddComponent<BoneFollower>();
-        scanner.kidGO = Go("Kid", scanner.transform);
-        scanner.kidAnimator = scanner.kidGO.AddComponent<Animator>();
+        scanner.skeletonSkeletonAnimator = Skel(scanner.skeletonAnimator.gameObject, scanner.skeletonSkins, slots);
+        scanner.skeletonAnimator.gameObject.AddComponent<ForceSkeletonBonesColor>();
+        scanner.scannerAnimator = Add<Animator>("Scanner", scanner);
+        scanner.boneFollower = Add<BoneFollower>("Focus", scanner);
+        scanner.kidAnimator = Add<Animator>("Kid", scanner);
+        scanner.kidGO = scanner.kidAnimator.gameObject;
         scanner.kidSkeletonAnimator = Skel(scanner.kidGO, kidSkins.Concat(kidSkins.Select(k => k + "Back")));
-        scanner.kidStartingPos = Go("KidStart", scanner.transform, -5, 0).transform;
-        scanner.kidTargetPos = Go("Console", scanner.transform, 3, 0).transform;
+        scanner.kidStartingPos = Go("KidStart", scanner, -5, 0).transform;
+        scanner.kidTargetPos = Go("Console", scanner, 3, 0).transform;
         v[2].OnStartIntro.AddPersistentListener(scanner, "Init");
         v[3].OnStartIntro.AddPersistentListener(scanner, "TurnOffScanner");
+        Cam("UICamera", null);   // the lyrics' camera, still there when both rooms are off
         return s;
     }
 
@@ -347,7 +326,7 @@ class NurseryScene
     public void RunUntil(Func<bool> done, float seconds)
     {
         for (float t = 0; t < seconds && !done(); t += Dt) EngineLoop.Frame(Dt);
-        if (!done()) throw new TimeoutException("still waiting after " + seconds + " s");
+        if (!done()) throw new TimeoutException("still waiting after " + seconds + " s in verse " + Verse + " " + string.Join(";", Debug.exceptions));
     }
 
     /// <summary>Which words of the shown line are highlighted (characters in Chinese).</summary>

@@ -306,7 +306,7 @@ namespace NurseryRhymes
                         {
 
                             int nextMaterialIndex = textInfo.characterInfo[lastChar + 1].materialReferenceIndex;
-                            newVertexColors = textInfo.meshInfo[materialIndex].colors32;
+                            newVertexColors = textInfo.meshInfo[nextMaterialIndex].colors32;
                             int nextVertexIndex = textInfo.characterInfo[lastChar + 1].vertexIndex;
 
                             newVertexColors[nextVertexIndex] = color;
