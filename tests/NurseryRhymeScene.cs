@@ -73,6 +73,12 @@ class NurseryScene
         return skel;
     }
 
+    static void On(UnityEvent e, UnityEngine.Object target, string method, object argument = null)
+    {
+        if (argument == null) e.AddPersistentListener(target, method);
+        else e.AddPersistentListener(target, method, argument);
+    }
+
     static Scene NewVerse(int actions)
     {
         return new Scene { actionNumberToComplete = actions, interactionColliders = new BoxCollider2D[0], OnStartIntro = new UnityEvent(), OnStartLoop = new UnityEvent(), OnStartTuto = new UnityEvent(), OnTriggerAction = new UnityEvent(), OnStartOutro = new UnityEvent() };
@@ -87,8 +93,8 @@ class NurseryScene
         scene.interactionColliders = scene.interactionColliders.Append(box).ToArray();
         taps[verse].AddRange(Enumerable.Repeat<Collider2D>(box, times));
         UnityEvent click = go.AddComponent<SceneEventButton>().onClicked = new UnityEvent();
-        click.AddPersistentListener(manager, "SetObjectOnClick", go);
-        click.AddPersistentListener(manager, "RegisterAction");
+        On(click, manager, "SetObjectOnClick", go);
+        On(click, manager, "RegisterAction");
         return click;
     }
 
@@ -177,10 +183,10 @@ class NurseryScene
         {
             GameObject wheel = Go("Wheel" + i, s.bus.transform, i * 4 - 2, -1);
             wheels.highlightedEffect.Add(Go("Glow", wheel.transform, active: false));
-            s.Tappable(0, wheel).AddPersistentListener(wheels, "AnimateBus", wheel);
+            On(s.Tappable(0, wheel), wheels, "AnimateBus", wheel);
         }
-        v[0].OnStartTuto.AddPersistentListener(wheels, "HighlightBusWheels", true);
-        v[0].OnTriggerAction.AddPersistentListener(wheels, "AnimateBus");
+        On(v[0].OnStartTuto, wheels, "HighlightBusWheels", true);
+        On(v[0].OnTriggerAction, wheels, "AnimateBus");
         var busHull = Add<BusHull>("Hull", s.bus.transform, 1, 1.5f);
         s.hull = busHull.gameObject.AddComponent<BoxCollider2D>();
         busHull.hornBip = Go("HullBip", busHull, active: false);
@@ -192,10 +198,10 @@ class NurseryScene
         stop.tutorialHand = s.hand;
         stop.driver = Go("Driver", outside, 3, 1);
         stop.driverSkeletonAnimator = Skel(stop.driver, new[] { "Driver", "DriverHighlighted", "DriverBack" });
-        s.Tappable(2, stop.driver, 4).AddPersistentListener(stop, "KidHopOnTheBus", true);
+        On(s.Tappable(2, stop.driver, 4), stop, "KidHopOnTheBus", true);
         stop.driverCollider = stop.driver.GetComponent<BoxCollider2D>();
         GameObject door = Go("Door", outside, -1, 0.2f);
-        s.Tappable(5, door, 4).AddPersistentListener(stop, "KidHopOffTheBus", true);
+        On(s.Tappable(5, door, 4), stop, "KidHopOffTheBus", true);
         stop.doorCollider = door.GetComponent<BoxCollider2D>();
         stop.doorLeft = Go("DoorLeft", door.transform);
         stop.doorRight = Go("DoorRight", door.transform);
@@ -210,18 +216,18 @@ class NurseryScene
         stop.teacher = Go("Teacher", outside, 9, -2);
         Add<Animator>("Spine", stop.teacher.transform);
         stop.doorsOpening = stop.doorsClosing = Sound("door");
-        v[2].OnStartTuto.AddPersistentListener(stop, "HighlightDriver", true);
-        v[2].OnTriggerAction.AddPersistentListener(stop, "KidHopOnTheBus", false);
-        v[5].OnStartIntro.AddPersistentListener(stop, "DriverHopOffTheBus");
-        v[5].OnStartTuto.AddPersistentListener(stop, "HighlightBusDoor", true);
-        v[5].OnTriggerAction.AddPersistentListener(stop, "KidHopOffTheBus", false);
-        v[5].OnStartOutro.AddPersistentListener(stop, "KidsAndTeacherWaving");
+        On(v[2].OnStartTuto, stop, "HighlightDriver", true);
+        On(v[2].OnTriggerAction, stop, "KidHopOnTheBus", false);
+        On(v[5].OnStartIntro, stop, "DriverHopOffTheBus");
+        On(v[5].OnStartTuto, stop, "HighlightBusDoor", true);
+        On(v[5].OnTriggerAction, stop, "KidHopOffTheBus", false);
+        On(v[5].OnStartOutro, stop, "KidsAndTeacherWaving");
 
         GameObject insideHand = Hand(inside);
         s.steeringWheel = Add<BusSteeringWheel>("SteeringWheel", inside, 4, -3).transform;
         BusWipers wipers = s.wipers = Add<BusWipers>("Wipers", inside);
         GameObject glass = Go("Windshield", inside, 0, 3);
-        s.Tappable(1, glass, 3).AddPersistentListener(wipers, "AnimateWiper", true);
+        On(s.Tappable(1, glass, 3), wipers, "AnimateWiper", true);
         wipers.wiperCollider = glass.GetComponent<BoxCollider2D>();
         wipers.wiperLeft = Go("WiperLeft", glass.transform);
         wipers.wiperRight = Go("WiperRight", glass.transform);
@@ -232,9 +238,9 @@ class NurseryScene
         Add<ParticleSystem>("Splash", blot);
         wipers.blotPrefabs = new[] { Resources.Asset(blot.gameObject) };
         wipers.wiperSound = Sound("wiper");
-        v[1].OnStartIntro.AddPersistentListener(wipers, "SpawnBlot");
-        v[1].OnStartTuto.AddPersistentListener(wipers, "HighlightWipers", true);
-        v[1].OnTriggerAction.AddPersistentListener(wipers, "AnimateWiper", false);
+        On(v[1].OnStartIntro, wipers, "SpawnBlot");
+        On(v[1].OnStartTuto, wipers, "HighlightWipers", true);
+        On(v[1].OnTriggerAction, wipers, "AnimateWiper", false);
 
         BusBump bump = Add<BusBump>("Bumps", inside);
         bump.cam = cams.BusCorridorCamera;
@@ -243,16 +249,16 @@ class NurseryScene
         foreach (GameObject kid in bump.characters)
         {
             Skel(kid, new[] { kid.name + "Back", kid.name + "HighlightedBack" });
-            s.Tappable(3, kid).AddPersistentListener(bump, "AnimateCharacter", kid);
+            On(s.Tappable(3, kid), bump, "AnimateCharacter", kid);
         }
-        v[3].OnStartTuto.AddPersistentListener(bump, "HighlightCharactersHead", true);
-        v[3].OnTriggerAction.AddPersistentListener(bump, "AnimateBumps");
+        On(v[3].OnStartTuto, bump, "HighlightCharactersHead", true);
+        On(v[3].OnTriggerAction, bump, "AnimateBumps");
 
         BusHorn horn = s.horn = Add<BusHorn>("HornControl", inside);
         horn.hornButton = Go("Horn", inside, 0, -3);
         UnityEvent honk = s.Tappable(4, horn.hornButton, 3);
-        honk.AddPersistentListener(horn, "AnimateHornButton", true);
-        honk.AddPersistentListener(horn, "AnimateHen");
+        On(honk, horn, "AnimateHornButton", true);
+        On(honk, horn, "AnimateHen");
         horn.hornCollider = horn.hornButton.GetComponent<BoxCollider2D>();
         horn.hornBip = Go("HornBip", horn.hornButton.transform, active: false);
         horn.hornButtonNormal = Add<SpriteRenderer>("Normal", horn.hornButton.transform);
@@ -262,9 +268,9 @@ class NurseryScene
         horn.tutorialHand = insideHand;
         horn.hens = Enumerable.Range(0, 3).Select(i => Add<Animator>("Hen" + i, inside, i - 7, -1).gameObject).ToArray();
         horn.henMovePositions = Slots(inside, 3, 0, 4, -1);
-        v[4].OnStartTuto.AddPersistentListener(horn, "HighlightHornButton", true);
-        v[4].OnTriggerAction.AddPersistentListener(horn, "AnimateHornButton", false);
-        v[4].OnTriggerAction.AddPersistentListener(horn, "AnimateHen");
+        On(v[4].OnStartTuto, horn, "HighlightHornButton", true);
+        On(v[4].OnTriggerAction, horn, "AnimateHornButton", false);
+        On(v[4].OnTriggerAction, horn, "AnimateHen");
         return s;
     }
 
@@ -288,9 +294,9 @@ class NurseryScene
         light.kidStartingPos = Go("KidStart", light, -5, 0).transform;
         light.kidTargetPos = Go("KidTarget", light).transform;
         light.skeletonAnimator = Add<Animator>("Skeleton", light);
-        v[0].OnStartIntro.AddPersistentListener(light, "Init");
-        v[1].OnStartIntro.AddPersistentListener(light, "IncrementStep", light.kidAnimator);
-        v[1].OnStartIntro.AddPersistentListener(light, "TriggerNextMove", light.nurseAnimator);
+        On(v[0].OnStartIntro, light, "Init");
+        On(v[1].OnStartIntro, light, "IncrementStep", light.kidAnimator);
+        On(v[1].OnStartIntro, light, "TriggerNextMove", light.nurseAnimator);
 
         ScannerScene scanner = s.scanner = Add<ScannerScene>("ScannerRoom");
         scanner.skeletonAnimator = Add<Animator>("Skeleton", scanner);
@@ -306,8 +312,8 @@ class NurseryScene
         scanner.kidSkeletonAnimator = Skel(scanner.kidGO, kidSkins.Concat(kidSkins.Select(k => k + "Back")));
         scanner.kidStartingPos = Go("KidStart", scanner, -5, 0).transform;
         scanner.kidTargetPos = Go("Console", scanner, 3, 0).transform;
-        v[2].OnStartIntro.AddPersistentListener(scanner, "Init");
-        v[3].OnStartIntro.AddPersistentListener(scanner, "TurnOffScanner");
+        On(v[2].OnStartIntro, scanner, "Init");
+        On(v[3].OnStartIntro, scanner, "TurnOffScanner");
         Cam("UICamera", null);   // the lyrics' camera, still there when both rooms are off
         return s;
     }
@@ -326,7 +332,7 @@ class NurseryScene
     public void RunUntil(Func<bool> done, float seconds)
     {
         for (float t = 0; t < seconds && !done(); t += Dt) EngineLoop.Frame(Dt);
-        if (!done()) throw new TimeoutException("still waiting after " + seconds + " s in verse " + Verse + " " + string.Join(";", Debug.exceptions));
+        if (!done()) throw new TimeoutException("still waiting after " + seconds + " s in verse " + Verse);
     }
 
     /// <summary>Which words of the shown line are highlighted (characters in Chinese).</summary>
