@@ -26,7 +26,6 @@ namespace UnityEngine.UI
         RectTransform viewRect { get { return viewport != null ? viewport : (RectTransform)transform; } }
 
         public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(value, 0); } }
-        public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(value, 1); } }
 
         // The content's place: the point of the view where the content object sits.
         Vector2 ContentPosition

@@ -33,8 +33,6 @@ namespace UnityEngine.Events
         List<Delegate> runtimeCalls { get { return runtimeTable.GetOrCreateValue(this); } }
 
         public int GetPersistentEventCount() { return persistentCalls.Count; }
-        public Object GetPersistentTarget(int index) { return persistentCalls[index].target; }
-        public string GetPersistentMethodName(int index) { return persistentCalls[index].methodName; }
 
         /// <summary>Host's part: wires a listener as the scene file would (Unity's editor does it).</summary>
         public void AddPersistentListener(Object target, string methodName)
@@ -46,23 +44,8 @@ namespace UnityEngine.Events
         {
             persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument, hasArgument = true });
         }
-        /// <summary>Host's part: wires a method of a component or game object, given as a delegate.</summary>
-        public void AddPersistentListener(UnityAction call)
-        {
-            if (!(call.Target is Object target)) throw new ArgumentException("A persistent listener must be a method of a Unity object.");
-            AddPersistentListener(target, call.Method.Name);
-        }
-        public void RemoveAllPersistentListeners() { persistentCalls.Clear(); }
-
-        /// <summary>Removes the listeners added at run time (as in Unity, not the scene's).</summary>
-        public void RemoveAllListeners() { runtimeCalls.Clear(); }
 
         protected void AddCall(Delegate call) { runtimeCalls.Add(call); }
-        protected void RemoveCall(Delegate call)
-        {
-            int i = runtimeCalls.FindIndex(d => Equals(d, call));
-            if (i >= 0) runtimeCalls.RemoveAt(i);
-        }
 
         /// <summary>Calls the scene's listeners, then the run-time ones, in the order added.</summary>
         protected void InvokeAll(object[] args)
@@ -119,7 +102,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddCall(call); }
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
         public void Invoke() { InvokeAll(new object[0]); }
     }
 
@@ -127,7 +109,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
         public void Invoke(T0 arg0) { InvokeAll(new object[] { arg0 }); }
     }
 }
