@@ -6,15 +6,12 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        Dictionary<string, float> floats = new Dictionary<string, float>();
         Dictionary<string, int> ints = new Dictionary<string, int>();
         Dictionary<string, bool> bools = new Dictionary<string, bool>();   // triggers too: set until reset, as no transition consumes them
         Dictionary<int, string> states = new Dictionary<int, string>();
         Dictionary<int, float> stateTimes = new Dictionary<int, float>();
         public float speed = 1f;
 
-        public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { return floats.TryGetValue(name, out float v) ? v : 0f; }
         public void SetInteger(string name, int value) { ints[name] = value; }
         public int GetInteger(string name) { return ints.TryGetValue(name, out int v) ? v : 0; }
         public void SetBool(string name, bool value) { bools[name] = value; }
@@ -34,38 +31,15 @@ namespace UnityEngine
         {
             Play(stateName, layer, normalizedTimeOffset);
         }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            states.TryGetValue(layerIndex, out string state);
-            stateTimes.TryGetValue(layerIndex, out float t);
-            return new AnimatorStateInfo(state, t);
-        }
     }
 
     public struct AnimatorStateInfo
     {
-        readonly string stateName;
-        readonly float time;
-
-        internal AnimatorStateInfo(string stateName, float normalizedTime) { this.stateName = stateName; time = normalizedTime; }
-
-        public float normalizedTime { get { return time; } }
-        public float length { get { return 0f; } }
-        /// <summary>Matches the state's name, alone or after its layer name ("Base Layer.Idle").</summary>
-        public bool IsName(string name)
-        {
-            return stateName != null && (name == stateName || name.EndsWith("." + stateName));
-        }
     }
 
     /// <summary>A script on an animator state; the host's part calls its methods where the state machine would.</summary>
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 }

@@ -29,7 +29,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
         public float volume = 1f;
         public float pitch = 1f;
@@ -57,13 +56,6 @@ namespace UnityEngine
             playing = paused = false;
             position = 0f;
             oneShotsLeft.Clear();
-        }
-        public void Pause() { if (playing) paused = true; }
-        public void UnPause() { paused = false; }
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip != null && clip.length > 0f) oneShotsLeft.Add(clip.length);
         }
 
         void OnEnable() { if (playOnAwake && clip != null) Play(); }

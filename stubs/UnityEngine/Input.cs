@@ -8,13 +8,12 @@ namespace UnityEngine
 {
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
-    public enum KeyCode { None = 0, Escape = 27, A = 97 }
+    public enum KeyCode { Escape = 27, A = 97 }
 
     public struct Touch
     {
         public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
     }
 
@@ -37,7 +36,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return keysHeld.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
 
         // The host's part ----------------------------------------------------------------------
 
@@ -49,30 +47,6 @@ namespace UnityEngine
             if (buttonHeld && !held[button]) down[button] = true;
             if (!buttonHeld && held[button]) up[button] = true;
             held[button] = buttonHeld;
-        }
-
-        /// <summary>Sets the touches the next frame sees, as given.</summary>
-        public static void SetTouches(params Touch[] touches)
-        {
-            touchList.Clear();
-            touchList.AddRange(touches);
-        }
-
-        /// <summary>A finger down (Began, then Moved when it moves) or lifted (Ended) at a screen point.</summary>
-        public static void SetTouch(int fingerId, Vector2 position, bool fingerDown)
-        {
-            int i = touchList.FindIndex(t => t.fingerId == fingerId);
-            if (i < 0)
-            {
-                if (fingerDown) touchList.Add(new Touch { fingerId = fingerId, position = position, phase = TouchPhase.Began });
-                return;
-            }
-            Touch touch = touchList[i];
-            touch.deltaPosition += position - touch.position;
-            touch.position = position;
-            if (!fingerDown) touch.phase = TouchPhase.Ended;
-            else if (touch.phase != TouchPhase.Began && touch.deltaPosition != Vector2.zero) touch.phase = TouchPhase.Moved;
-            touchList[i] = touch;
         }
 
         /// <summary>Holds or releases a key.</summary>

@@ -15,8 +15,6 @@ namespace UnityEngine
         MinMaxGradient startColorValue = new MinMaxGradient(Color.white);
 
         public bool isPlaying { get { return playing; } }
-        public bool isStopped { get { return !playing; } }
-        public float time { get { return elapsed; } }
         public MainModule main { get { return new MainModule(this); } }
 
         public void Play(bool withChildren = true)
@@ -48,10 +46,7 @@ namespace UnityEngine
             internal MainModule(ParticleSystem system) { this.system = system; }
 
             public MinMaxGradient startColor { get { return system.startColorValue; } set { system.startColorValue = value; } }
-            public bool loop { get { return system.loopOn; } set { system.loopOn = value; } }
             public bool playOnAwake { get { return system.playOnAwakeOn; } set { system.playOnAwakeOn = value; } }
-            public float duration { get { return system.durationSeconds; } set { system.durationSeconds = value; } }
-            public float startLifetime { get { return system.lifetime; } set { system.lifetime = value; } }
         }
 
         public struct MinMaxGradient

@@ -9,9 +9,9 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-    public enum ForceMode2D { Force, Impulse }
+    public enum ForceMode2D { Impulse }
     [Flags]
-    public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezePosition = 3, FreezeRotation = 4, FreezeAll = 7 }
+    public enum RigidbodyConstraints2D { FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4 }
 
     /// <summary>A set of layers. Layer names: Unity's built-in ones, and those the host's part registers.</summary>
     public struct LayerMask
@@ -21,17 +21,10 @@ namespace UnityEngine
             null, null, null, null, null, null, null, null };
         int mask;
 
-        public int value { get { return mask; } set { mask = value; } }
         public static implicit operator int(LayerMask m) { return m.mask; }
         public static implicit operator LayerMask(int value) { return new LayerMask { mask = value }; }
 
         public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-            return m;
-        }
 
         /// <summary>The host's part names a layer the project settings would define (the first free user layer, from 8, unless given).</summary>
         public static int Register(string layerName, int layer = -1)
@@ -170,10 +163,6 @@ namespace UnityEngine
             set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
         }
 
-        /// <summary>Moves the body there at the next fixed step.</summary>
-        public void MovePosition(Vector2 target) { moveTarget = target; hasMoveTarget = true; }
-
-        public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
             if (bodyType != RigidbodyType2D.Dynamic) return;
@@ -203,8 +192,6 @@ namespace UnityEngine
     [RequireComponent(typeof(Rigidbody2D))]
     public class Joint2D : Behaviour
     {
-        public Rigidbody2D connectedBody;
-        public bool enableCollision;
         public Rigidbody2D attachedRigidbody { get { return GetComponent<Rigidbody2D>(); } }
         public Vector2 reactionForce { get { return Vector2.zero; } }
     }
@@ -232,14 +219,11 @@ namespace UnityEngine
                 return rb != null ? rb.transform : collider.transform;
             }
         }
-        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public static partial class Physics2D
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
         public static bool queriesHitTriggers = true;
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)

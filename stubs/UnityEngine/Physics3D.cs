@@ -77,9 +77,6 @@ namespace UnityEngine
     /// <summary>Plain data: a collider with a Rigidbody on it or a parent can get trigger callbacks.</summary>
     public class Rigidbody : Component
     {
-        public bool isKinematic;
-        public bool useGravity = true;
-        public float mass = 1f;
     }
 
     public struct RaycastHit
@@ -102,9 +99,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
         public static bool queriesHitTriggers = true;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
         static readonly Dictionary<string, float> globalFloats = new Dictionary<string, float>();
-        static readonly Dictionary<string, Color> globalColors = new Dictionary<string, Color>();
 
         /// <summary>Any shader name is found: the same Shader object for the same name.</summary>
         public static Shader Find(string name)
@@ -20,8 +19,6 @@ namespace UnityEngine
         }
         public static void SetGlobalFloat(string name, float value) { globalFloats[name] = value; }
         public static float GetGlobalFloat(string name) { return globalFloats.TryGetValue(name, out float v) ? v : 0f; }
-        public static void SetGlobalColor(string name, Color value) { globalColors[name] = value; }
-        public static Color GetGlobalColor(string name) { return globalColors.TryGetValue(name, out Color v) ? v : new Color(0, 0, 0, 0); }
     }
 
     public class Material : Object
@@ -55,25 +52,13 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
-        public bool HasProperty(string name)
-        {
-            return floats.ContainsKey(name) || colors.ContainsKey(name) || textures.ContainsKey(name);
-        }
         public void SetFloat(string name, float value) { floats[name] = value; }
         public float GetFloat(string name) { return floats.TryGetValue(name, out float v) ? v : 0f; }
-        public void SetInt(string name, int value) { floats[name] = value; }
-        public int GetInt(string name) { return (int)GetFloat(name); }
         public void SetColor(string name, Color value) { colors[name] = value; }
         public Color GetColor(string name) { return colors.TryGetValue(name, out Color v) ? v : new Color(0, 0, 0, 0); }
         public void SetTexture(string name, Texture value) { textures[name] = value; }
         public Texture GetTexture(string name) { return textures.TryGetValue(name, out Texture v) ? v : null; }
-        public void SetTextureOffset(string name, Vector2 value) { offsets[name] = value; }
-        public Vector2 GetTextureOffset(string name) { return offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero; }
-        public void SetTextureScale(string name, Vector2 value) { scales[name] = value; }
-        public Vector2 GetTextureScale(string name) { return scales.TryGetValue(name, out Vector2 v) ? v : Vector2.one; }
     }
 
     public class Renderer : Component
@@ -84,7 +69,6 @@ namespace UnityEngine
         public string sortingLayerName = "Default";
 
         public bool enabled { get { return isEnabled; } set { isEnabled = value; } }
-        public bool isVisible { get { return isEnabled && gameObject.activeInHierarchy; } }
 
         public Material sharedMaterial
         {
@@ -130,8 +114,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
-        public bool flipY;
     }
 
     public class MeshRenderer : Renderer { }
@@ -139,7 +121,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         Dictionary<int, float> blendShapeWeights = new Dictionary<int, float>();
-        public Mesh sharedMesh;
 
         public void SetBlendShapeWeight(int index, float value) { blendShapeWeights[index] = value; }
         public float GetBlendShapeWeight(int index) { return blendShapeWeights.TryGetValue(index, out float v) ? v : 0f; }
@@ -172,10 +153,7 @@ namespace UnityEngine
     {
         public static Color color = Color.white;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 }

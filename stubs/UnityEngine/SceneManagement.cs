@@ -11,10 +11,9 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool IsValid() { return name != null; }
     }
 
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public static class SceneManager
     {
@@ -33,9 +32,7 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetActiveScene() { return active; }
-        public static int sceneCountInBuildSettings { get { return buildOrder.Count; } }
 
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(buildOrder[sceneBuildIndex]); }
         public static void LoadScene(string sceneName)
         {
             pending = sceneName;
