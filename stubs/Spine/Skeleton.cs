@@ -12,7 +12,6 @@ namespace Spine
     public class Attachment
     {
         public string name;
-        public string Name { get { return name; } }
         Attachment() { }
         public Attachment(string name) { this.name = name; }
         public override string ToString() { return name; }
@@ -28,7 +27,6 @@ namespace Spine
 
         SlotData() { }
         public SlotData(int index, string name) { this.index = index; this.name = name; }
-        public string Name { get { return name; } }
     }
 
     /// <summary>A named set of attachments, keyed by slot index and the placeholder name used in
@@ -40,9 +38,6 @@ namespace Spine
 
         Skin() { }
         public Skin(string name) { this.name = name; }
-        public string Name { get { return name; } }
-
-        public void AddAttachment(int slotIndex, string name, Attachment attachment) { attachments[(slotIndex, name)] = attachment; }
 
         public Attachment GetAttachment(int slotIndex, string name)
         {
@@ -71,10 +66,6 @@ namespace Spine
         public List<SlotData> slots = new List<SlotData>();
         public List<Skin> skins = new List<Skin>();
         public Skin defaultSkin;
-
-        public List<SlotData> Slots { get { return slots; } }
-        public List<Skin> Skins { get { return skins; } }
-        public Skin DefaultSkin { get { return defaultSkin; } set { defaultSkin = value; } }
 
         /// <summary>Builds data from names: the "default" skin first (when not listed), then the
         /// given skins, and one slot per slot name, showing nothing in the setup pose.</summary>
@@ -118,9 +109,6 @@ namespace Spine
             SetToSetupPose();
         }
 
-        public SlotData Data { get { return data; } }
-        public Attachment Attachment { get { return attachment; } set { attachment = value; } }
-
         /// <summary>The setup colour and the setup attachment (through the skin, then the default skin).</summary>
         public void SetToSetupPose()
         {
@@ -136,7 +124,7 @@ namespace Spine
         public SkeletonData data;
         public List<Slot> slots = new List<Slot>();
         public Skin skin;
-        public float R = 1, G = 1, B = 1, A = 1;
+        public float A = 1;
 
         Skeleton() { }
         public Skeleton(SkeletonData data)
@@ -147,8 +135,6 @@ namespace Spine
         }
 
         public SkeletonData Data { get { return data; } }
-        public List<Slot> Slots { get { return slots; } }
-        public Skin Skin { get { return skin; } set { SetSkin(value); } }
 
         public void SetToSetupPose() { SetSlotsToSetupPose(); }
 

@@ -69,7 +69,6 @@ namespace Spine.Unity
     public class BoneFollower : MonoBehaviour
     {
         public SkeletonRenderer skeletonRenderer;
-        public string boneName;
     }
 
     public static class SkeletonExtensions
