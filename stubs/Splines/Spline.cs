@@ -71,13 +71,6 @@ public class Spline : MonoBehaviour
         NodeCountChanged.Invoke();
     }
 
-    public void RemoveNode(SplineNode node)
-    {
-        if (!nodes.Remove(node)) return;
-        node.owner = null;
-        NodeCountChanged.Invoke();
-    }
-
     /// <summary>Removes every node.</summary>
     public void Reset()
     {
@@ -106,11 +99,6 @@ public class Spline : MonoBehaviour
     public Vector3 GetLocationAlongSplineAtDistance(float d)
     {
         return GetLocationAlongSpline(TimeAtDistance(d));
-    }
-
-    public Vector3 GetTangentAlongSplineAtDistance(float d)
-    {
-        return GetTangentAlongSpline(TimeAtDistance(d));
     }
 
     /// <summary>The t in node units at the given distance along the curve.</summary>
