@@ -118,11 +118,6 @@ namespace TMPro
         }
     }
 
-    /// <summary>A text drawn in the world.</summary>
-    public class TextMeshPro : TMP_Text
-    {
-    }
-
     /// <summary>A text drawn on a UI canvas.</summary>
     public class TextMeshProUGUI : TMP_Text
     {
@@ -156,14 +151,6 @@ namespace TMPro
         public int firstCharacterIndex;
         public int lastCharacterIndex;
         public int characterCount;
-
-        public string GetWord()
-        {
-            var word = new StringBuilder();
-            TMP_CharacterInfo[] chars = textComponent.textInfo.characterInfo;
-            for (int i = firstCharacterIndex; i <= lastCharacterIndex; i++) word.Append(chars[i].character);
-            return word.ToString();
-        }
     }
 
     public struct TMP_MeshInfo
