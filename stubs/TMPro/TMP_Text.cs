@@ -1,6 +1,5 @@
-// Stand-in for TextMeshPro (namespace TMPro): TMP_Text and its TextMeshPro / TextMeshProUGUI
-// components, TMP_FontAsset, and the text info the game reads (words, characters, per-character
-// vertex colours). Nothing is drawn: the "mesh" is the textInfo built from the text, as TMP builds
+// Stand-in for TextMeshPro (namespace TMPro): TMP_Text and its TextMeshProUGUI component,
+// TMP_FontAsset, and the text info the game reads (words, characters, per-character vertex colours). Nothing is drawn: the "mesh" is the textInfo built from the text, as TMP builds
 // it on ForceMeshUpdate or, after a property change, before the frame is drawn (here LateUpdate).
 using System.Text;
 using UnityEngine;

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine's audio types (AudioClip, AudioSource, AudioListener): nothing is heard;
 // a source plays its clip for the clip's length of game time (looping if asked), as the game's
 // timing code expects.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -32,12 +31,11 @@ namespace UnityEngine
         public bool playOnAwake = true;
         public float volume = 1f;
         public float pitch = 1f;
-        bool playing, paused;
+        bool playing;
         float position;
         int playFrame = -1;
-        List<float> oneShotsLeft = new List<float>();   // seconds left of each one-shot playing
 
-        public bool isPlaying { get { return playing && !paused || oneShotsLeft.Count > 0; } }
+        public bool isPlaying { get { return playing; } }
         public float time
         {
             get { return position; }
@@ -47,15 +45,14 @@ namespace UnityEngine
         public void Play()
         {
             if (clip == null) return;
-            if (!playing || !paused) position = 0f;
-            playing = true; paused = false;
+            position = 0f;
+            playing = true;
             playFrame = Time.frameCount;
         }
         public void Stop()
         {
-            playing = paused = false;
+            playing = false;
             position = 0f;
-            oneShotsLeft.Clear();
         }
 
         void OnEnable() { if (playOnAwake && clip != null) Play(); }
@@ -64,9 +61,7 @@ namespace UnityEngine
         void Update()
         {
             float step = Time.deltaTime * Mathf.Abs(pitch);
-            for (int i = oneShotsLeft.Count - 1; i >= 0; i--)
-                if ((oneShotsLeft[i] -= step) <= 0f) oneShotsLeft.RemoveAt(i);
-            if (!playing || paused || playFrame == Time.frameCount) return;
+            if (!playing || playFrame == Time.frameCount) return;
             if (clip == null) { Stop(); return; }
             position += step;
             if (position < clip.length) return;

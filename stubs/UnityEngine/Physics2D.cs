@@ -144,8 +144,6 @@ namespace UnityEngine
         public float mass = 1f;
         public bool simulated = true;
         public RigidbodyConstraints2D constraints;
-        bool hasMoveTarget;
-        Vector2 moveTarget;
 
         public bool isKinematic
         {
@@ -173,7 +171,6 @@ namespace UnityEngine
         internal void Step(float dt)
         {
             if (!simulated || bodyType == RigidbodyType2D.Static) return;
-            if (hasMoveTarget) { position = moveTarget; hasMoveTarget = false; }
             if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) velocity.x = 0f;
             if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) velocity.y = 0f;
             if (freezeRotation) angularVelocity = 0f;
