@@ -687,6 +687,8 @@ public class FPSBusController : MonoBehaviour
 
 
 
+            if (currentTile != null) overallProgress += 0.87f / currentPathTiles;
+
             currentTile = other.GetComponent<FPSBusTile>();
 
 

@@ -215,7 +215,7 @@ public class FPSBusEngine : MonoBehaviour
         // stopped makes no sound.
         if (isStarted)
         {
-            busRef.brakeSound.loop = true;
+            busRef.brakeSound.loop = false;
             busRef.brakeSound.Play();
         }
 
@@ -257,13 +257,13 @@ public class FPSBusEngine : MonoBehaviour
         StopCoroutine("ManageEnginePitch");
         StartCoroutine("ManageEnginePitch");
 
-        // Takes off 0.5 per tick; the repeat only ends once the controller reports busMaxSpeed at
-        // or below zero, and any negative spline speed is clamped to zero then.
+        // Takes off 0.5 per tick; the repeat ends once the spline speed is at or below zero, and
+        // any negative spline speed is clamped to zero then.
         if (splineWalker.speed > 0 && !isAccelerating)
         {
             splineWalker.speed -= 0.5f;
         }
-        else if (busRef.busMaxSpeed <= 0)
+        else if (splineWalker.speed <= 0)
         {
             if (splineWalker.speed < 0)
             {
@@ -284,7 +284,7 @@ public class FPSBusEngine : MonoBehaviour
         {
             splineWalker.speed -= 0.5f;
         }
-        else if (busRef.busMaxSpeed <= 0)
+        else if (splineWalker.speed <= 0)
         {
             if (splineWalker.speed < 0)
             {

@@ -44,7 +44,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static DeviceType deviceType { get { return DeviceType.Desktop; } }
+        /// <summary>A desktop unless the host's part plays on a tablet (Handheld); the engine's reset sets it back.</summary>
+        public static DeviceType deviceType = DeviceType.Desktop;
         public static string deviceUniqueIdentifier { get { return Environment.MachineName + "-" + Environment.UserName; } }
     }
 

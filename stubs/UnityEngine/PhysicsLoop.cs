@@ -16,6 +16,7 @@ namespace UnityEngine
         static partial void ResetModules()
         {
             Input.Reset();
+            SystemInfo.deviceType = DeviceType.Desktop;
             Physics2D.ResetContacts();
             Physics.ResetContacts();
         }

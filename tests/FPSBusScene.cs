@@ -1,0 +1,245 @@
+using System;
+using System.Linq;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using T = BusStreetTileType;
+
+/// <summary>
+/// What the scene files and prefabs of level selection and first-person driving hold: the level
+/// prefabs "Levels/Level_N" with their tile prefabs (100 units a side, the road going along local
+/// +z), the bus with its cockpit seen by the main camera, the progress bar and the level buttons.
+/// </summary>
+static class FPSBusScene
+{
+    public static readonly Sprite[] Goals = { new Sprite { name = "school" }, new Sprite { name = "house" }, new Sprite { name = "library" } };
+
+    public static Vector3 V(float x, float y, float z) { return new Vector3(x, y, z); }
+
+    public static GameObject Go(string name, Transform parent = null, float x = 0, float y = 0, float z = 0, bool active = true)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.transform.localPosition = V(x, y, z);
+        go.SetActive(active);
+        return go;
+    }
+
+    public static C Add<C>(this GameObject go, Action<C> set = null) where C : Component
+    {
+        C c = go.AddComponent<C>();
+        set?.Invoke(c);
+        return c;
+    }
+
+    static GameObject Box(this GameObject go, float z, float length, bool trigger = true, float width = 10)
+    {
+        go.Add<BoxCollider>(b => { b.center = V(0, 0, z); b.size = V(width, 10, length); b.isTrigger = trigger; });
+        return go;
+    }
+
+    static BezierCurve Curve(Transform parent, params Vector3[] points)
+    {
+        return Go("Curve", parent).Add<BezierCurve>(c => c.points = points);
+    }
+
+    static AudioClip Clip() { return AudioClip.Create("clip", 22050, 1, 44100, false); }
+
+    static GameObject Tile(string name, Action<FPSBusTile> set, params Vector3[] road)
+    {
+        GameObject root = Resources.Asset(new GameObject(name)).Box(0, 100, true, 100);
+        root.Add<FPSBusTile>(t => { set(t); t.curve = Curve(root.transform, road); });
+        return root;
+    }
+
+    static GameObject Lights(GameObject go, bool green)
+    {
+        go.Box(0, 20).Add<TrafficLightTrigger>(t =>
+        {
+            t.isGreenLightEvent = green; t.isStopChecker = !green;
+            t.redLight = Go("Red", go.transform); t.greenLight = Go("Green", go.transform);
+        });
+        return go;
+    }
+
+    static GameObject Animals(Transform parent, string name, BezierCurve path)
+    {
+        GameObject group = Go(name, parent, active: false), animal = Go(name + "1", group.transform);
+        animal.Add<Animator>();
+        animal.Add<SplineWalker>(w => w.spline = path);
+        Go("Panic", animal.transform, active: false);
+        return group;
+    }
+
+    static GameObject Crossing()
+    {
+        GameObject tile = Tile("Crossing", t => t.isStraightRoad = true, V(0, .5f, -50), V(0, .5f, 50));
+        GameObject kids = Go("KidEvent", tile.transform, active: false), animals = Go("AnimalsEvent", tile.transform, active: false);
+        GameObject kid = Go("Kid", kids.transform, 8, .5f, 5);
+        kid.Add<SplineWalker>(w => { w.enabled = false; w.spline = Curve(kids.transform, V(8, .5f, 5), V(1, .5f, 0)); });
+        GameObject skin = Go("Skin", kid.transform);
+        skin.Add<Animator>();
+        skin.Add<SkeletonAnimator>(s => s.skeletonDataAsset = new SkeletonDataAsset { skinNames = new[] { "Boy", "Girl", "Teacher" } });
+        tile.Add<PedCrossingTileChildManager>(m =>
+        {
+            m.enabled = false; m.childs.Add(kid); m.closeDoorAudio = Clip();
+            m.kidsWavingTrigger = Go("KidsWave", kids.transform, active: false).Box(-30, 4);
+            m.busTrigger = Go("PickUpKidTrigger", kids.transform, active: false).Box(0, 20);
+        });
+        BezierCurve path = Curve(animals.transform, V(-8, .5f, 0), V(8, .5f, 0));
+        Lights(animals, false).Add<AudioSource>();
+        animals.Add<AnimalCrossing>(a =>
+        {
+            a.animals = new[] { Animals(animals.transform, "Hens", path), Animals(animals.transform, "Rabbits", path) };
+            a.fence = Go("Fence", animals.transform); a.animalsDestinations = new Transform[0];
+            a.chickenNoise = a.rabbitNoise = Clip();
+        });
+        tile.Add<PedEventRandomizer>(r =>
+        {
+            r.kidEvent = kids; r.animalsEvent = animals;
+            r.greenLightEvent = Lights(Go("GreenLightEvent", tile.transform, active: false), true);
+        });
+        return tile;
+    }
+
+    static GameObject Intersection()
+    {
+        GameObject tile = Tile("Intersection", t => t.isIntersection = true, V(0, .5f, -50), V(0, .5f, -10));
+        FPSBusTile fps = tile.GetComponent<FPSBusTile>();
+        fps.intersectionLeftSign = Go("LeftSign", tile.transform).Add<SpriteRenderer>();
+        fps.intersectionRightSign = Go("RightSign", tile.transform).Add<SpriteRenderer>();
+        Go("Switcher", tile.transform).Box(-20, 10).Add<IntersectionBezierSwitcher>(s =>
+        {
+            s.leftSpline = Curve(tile.transform, V(0, .5f, -10), V(0, .5f, 0), V(-20, .5f, 0), V(-50, .5f, 0));
+            s.rightSpline = Curve(tile.transform, V(0, .5f, -10), V(0, .5f, 0), V(20, .5f, 0), V(50, .5f, 0));
+        });
+        return tile;
+    }
+
+    static GameObject School()
+    {
+        GameObject tile = Tile("School", t => { }, V(0, .5f, -50), V(0, .5f, 50));
+        for (int i = 0; i < 3; i++) tile.GetComponent<FPSBusTile>().endTileChilds.Add(Go("Child" + i, tile.transform, active: false).Add<Animator>().gameObject);
+        Go("DropKids", tile.transform).Box(-20, 30);
+        Go("DeadEnd", tile.transform).Box(45, 10);
+        return tile;
+    }
+
+    static GameObject Scenery()
+    {
+        GameObject tile = Resources.Asset(new GameObject("Scenery"));
+        Go("Tree", tile.transform).Add<FPSBusBillboardTree>();
+        tile.Add<FakeSignRandomizer>(f => f.signs = new[] { Go("Sign", tile.transform, active: false), Go("Sign", tile.transform, active: false) });
+        return tile;
+    }
+
+    public static BusStreetTiles Cell(T type, int x, int y, float rotation = 0, BusStreetTileWeather weather = 0, int leftAdd = 0, int rightAdd = 1)
+    {
+        return new BusStreetTiles { type = type, position = new Vector2(x, y), rotation = rotation, weather = weather, leftTurnAddTiles = leftAdd, rightTurnAddTiles = rightAdd, path = BusStreetTilePath.PathOne };
+    }
+
+    /// <summary>Registers Levels/Level_n: the tile prefabs and the layout, the grid as wide and high as its cells.</summary>
+    public static void Level(int n, params BusStreetTiles[] cells)
+    {
+        GameObject root = Resources.Register("Levels/Level_" + n, new GameObject("Level_" + n));
+        GameObject straight = Tile("Straight", t => t.isStraightRoad = true, V(0, .5f, -50), V(0, .5f, 50)), school = School(), scenery = Scenery();
+        var levelCreator = root.Add<FPSBusLevelCreator>(l =>
+        {
+            l.streetTiles = cells.ToList();
+            l.gridWidth = (int)cells.Max(c => c.position.x); l.gridHeight = (int)cells.Max(c => c.position.y);
+            l.offSetX = l.offSetZ = 100; l.goodPathTileCount = cells.Length;
+            l.currentGoalSprite = Goals.ToList();
+            l.straightTilePrefab = new[] { straight, straight, straight }.ToList();
+            l.schoolEndTiles = new[] { school, school, school }.ToList();
+            l.emptyTiles = new[] { scenery, scenery, scenery }.ToList();
+            l.straightTileCrossingPrefab = Crossing();
+            l.intersectionPrefab = Intersection();
+            l.rightCurvePrefab = Tile("RightCurve", t => t.isRightCurve = true, V(0, .5f, -50), V(0, .5f, -22.4f), V(22.4f, .5f, 0), V(50, .5f, 0));
+            GameObject points = Go("Points", l.rightCurvePrefab.transform);
+            l.rightCurvePrefab.Add<CatmullRomSpline>(s => s.points = new[] { V(0, 0, -90), V(0, 0, -50), V(50, 0, 0), V(90, 0, 0) }.Select(p => Go("P", points.transform, p.x, p.y, p.z).transform).ToArray());
+        });
+        root.Add<FPSBusLevelGrid>(g => g.levelCreatorRef = levelCreator);
+    }
+
+    /// <summary>The "WheelsOnTheBusFPS" scene: the bus, its cockpit under the main camera, the progress bar, the game manager.</summary>
+    public static void BuildFPS()
+    {
+        GameObject bus = Go("Bus"), body = Go("Body", bus.transform), cam = Go("FPSCamera", null, 0, 1000, 0);
+        bus.Add<Rigidbody>();
+        bus.Box(0, 4, false, 2);
+        bus.Add<AudioSource>(a => a.clip = Clip());
+        var walker = bus.Add<SplineWalker>(w => { w.enabled = false; w.lookForward = true; });
+        var controller = bus.Add<FPSBusController>(c => c.enabled = false);
+        var engine = bus.Add<FPSBusEngine>(e => e.enabled = false);
+        cam.tag = "MainCamera";
+        cam.Add<Camera>();
+        Go("Cloud", cam.transform, 0, 20, 80).Add<Mover>(m => { m.MoveDirection = Vector3.right; m.Speed = 5; m.ChunkSize = 50; });
+        GameObject Control(string name, float x, float y, float size)
+        {
+            GameObject go = Go(name, cam.transform, x, y, 5);
+            go.Add<BoxCollider>(b => b.size = V(size, size, .1f));
+            go.Add<MeshRenderer>();
+            return go;
+        }
+        GameObject start = Control("Start", 1.5f, .1f, .6f), stop = Control("Stop", -1.5f, .1f, .6f), wheel = Control("Wheel", 0, -1.5f, 1.5f), wipers = Control("Wipers", 0, 1.5f, .8f);
+        BusSteeringWheel Lit(string name) { return Go(name, wheel.transform).Add<BusSteeringWheel>(); }
+        var driving = wheel.Add<BusDriving>(d =>
+        {
+            d.bus = body; d.busEngineRef = engine; d.splineWalker = walker; d.isPosLocked = true;
+            d.steeringWheel = Lit("WheelLit").gameObject; d.steeringShadowWheel = Lit("WheelShadow").gameObject;
+            d.center = Go("Center", bus.transform).transform; d.leftSide = Go("Left", bus.transform, -3).transform; d.rightSide = Go("Right", bus.transform, 3).transform;
+        });
+        start.Add<BusStarter>(s => { s.isStarter = true; s.thisButton = start; s.otherButton = stop; s.engineRef = engine; });
+        stop.Add<BusStarter>(s => { s.thisButton = stop; s.otherButton = start; s.engineRef = engine; });
+        var wiping = wipers.Add<FPSBusWipers>(w =>
+        {
+            w.enabled = false; w.wiperCollider = wipers.GetComponent<BoxCollider>(); w.bus = controller; w.wiperSound = Clip();
+            w.wiperLeft = Go("WiperLeft", wipers.transform); w.wiperRight = Go("WiperRight", wipers.transform);
+        });
+        GameObject Dial(string name, float angle) { GameObject go = Go(name, cam.transform); go.transform.localEulerAngles = V(0, 0, angle); return go; }
+        engine.busRef = controller; engine.startButton = start; engine.stopButton = stop; engine.splineWalker = walker;
+        engine.needle = Dial("Needle", 0); engine.needleMaxAngle = Dial("NeedleMax", -100); engine.needleBOOST = Dial("NeedleBoost", -150);
+        engine.tutorialHand = Go("Hand", cam.transform);
+        engine.tutorialHand.Add<Animator>();
+        GameObject Glass(string name) { GameObject go = Go(name, body.transform); go.Add<MeshRenderer>(); return go; }
+        controller.busDrivingRef = driving; controller.engineRef = engine; controller.splineWalker = walker;
+        controller.busParent = body; controller.busAnimator = body.Add<Animator>();
+        controller.kidsNoise = Go("KidsNoise", bus.transform).Add<AudioSource>(a => a.clip = Clip());
+        controller.brakeSound = Go("Brake", bus.transform).Add<AudioSource>(a => a.clip = Clip());
+        controller.doorOpening = Clip();
+        controller.rainMat = new Material(Shader.Find("Rain")); controller.snowMat = new Material(Shader.Find("Snow"));
+        controller.dirtyWindshield = Glass("Windshield"); controller.dirtyUpperPartWindshield = Glass("UpperWindshield");
+        controller.leftWindows = Glass("LeftWindows"); controller.rightWindows = Glass("RightWindows");
+        controller.snowParticles = Go("Snow", body.transform, active: false);
+        controller.rainParticles = Go("Rain", body.transform, active: false); controller.raindropsParticles = Go("Raindrops", body.transform, active: false);
+        bus.Add<BusCustomization>(c =>
+        {
+            c.isFpsBus = true; c.busDrivingRef = driving; c.hullMeshes = new[] { Glass("Hull").GetComponent<MeshRenderer>() };
+            c.busColors = new[] { new paintColors { mainColor = Color.yellow }, new paintColors { mainColor = Color.red } };
+        });
+        bus.Add<FPSBusSettings>(s =>
+        {
+            s.fpsBusRef = controller; s.engineRef = engine; s.boxColliderRef = bus.GetComponent<BoxCollider>(); s.windshieldColliderRef = wiping.wiperCollider;
+            s.busWipersRef = wiping; s.audioSourceRef = bus.GetComponent<AudioSource>(); s.splineWalkerRef = walker; s.cameraRef = cam;
+            s.wheel = driving.steeringWheel.GetComponent<BusSteeringWheel>(); s.wheelShadow = driving.steeringShadowWheel.GetComponent<BusSteeringWheel>();
+        });
+        Go("TouchInput").Add<MultiTouchInputManager>(m => m.support3DColliders = true);
+
+        GameObject ui = Go("UI"), coins = Go("Coins", ui.transform, 5);
+        controller.progressBar = ui.Add<Slider>();
+        var loader = Go("SceneLoader").Add<SceneLoader>();
+        controller.gameManager = Go("GameManager").Add<FPSBusGameManager>(g =>
+        {
+            g.bus = controller; g.uiEndGame = EndScreenScene.Prefab(); g.sceneLoaderRef = loader;
+            g.progressBarImage = Go("Goal", ui.transform).Add<Image>();
+        });
+        loader.objectsToDisable = new[] { bus, cam, ui, controller.gameManager.gameObject, null };
+        ui.Add<ProgressBarManager>(p =>
+        {
+            p.coinPrefab = Resources.Asset(Go("Coin")); p.successfulEventPinPrefab = Resources.Asset(Go("GoodPin"));
+            p.unsuccessfulEventPinPrefab = Resources.Asset(Go("BadPin")); p.busHandle = Go("Handle", ui.transform);
+            p.gameManagerRef = controller.gameManager; p.coinTransform = coins.transform;
+            p.coinParticles = coins.Add<ParticleSystem>(); p.coinText = Go("CoinText", ui.transform).Add<Text>();
+        });
+    }
+}
