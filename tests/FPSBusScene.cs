@@ -242,4 +242,25 @@ static class FPSBusScene
             p.coinParticles = coins.Add<ParticleSystem>(); p.coinText = Go("CoinText", ui.transform).Add<Text>();
         });
     }
+
+    /// <summary>The "WheelsOnTheBusLevelSelection" scene: the level map canvas, its scroll list and the bus marker.</summary>
+    public static void BuildLevelSelection()
+    {
+        EndScreenScene.RegisterShared();
+        GameObject cam = Go("Camera"), canvas = new GameObject("Canvas", typeof(RectTransform)), scroll = new GameObject("Scroll", typeof(RectTransform));
+        GameObject content = new GameObject("Content", typeof(RectTransform)), button = Resources.Asset(new GameObject("LevelButton", typeof(RectTransform)));
+        cam.tag = "MainCamera";
+        canvas.Add<Canvas>(c => c.worldCamera = cam.Add<Camera>());
+        scroll.transform.SetParent(canvas.transform, false);
+        content.transform.SetParent(scroll.transform, false);
+        button.Add<Button>(b => b.interactable = false);
+        foreach (string part in new[] { "Open", "Lock", "Star", "Number" }) Go(part, button.transform, active: part != "Star");
+        button.transform.Find("Number").gameObject.Add<Text>();
+        canvas.Add<LevelSelectionManager>(m =>
+        {
+            m.currentNumberOfLevels = 20; m.levelSelectButtonPrefab = button; m.levelSelectButtonsParent = content.transform;
+            m.busGO = Go("BusMarker", content.transform); m.scrollBlocker = Go("ScrollBlocker", canvas.transform, active: false);
+            m.sceneLoader = EndScreenScene.Loader(); m.scrollRect = scroll.Add<ScrollRect>(); m.inAppPrefab = PurchasePopup.Prefab(); m.canvas = canvas;
+        });
+    }
 }

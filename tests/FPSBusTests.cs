@@ -134,4 +134,60 @@ public class FPSBusTests
         kid = AccountManager.Instance.CurrentKid.state;
         Assert.Equal((11, 3, true), (kid.currentKidCurrency, kid.lastUnlockedLevel, kid.fullyCompletedLevels[1]));
     }
+
+    [Theory]
+    [InlineData(0, 1, 40, true, 0, 1)]
+    [InlineData(0, 1, -40, false, 0, 0)]
+    [InlineData(2, 0, -40, true, 0, 1)]
+    [InlineData(2, 0, 40, false, 0, 0)]
+    [InlineData(0, 1, 40, false, 5, 5)]
+    public void GoodSignOnTheSideWithoutExtraTiles_TheTurnTakenPicksThePathAndCountsWhenGood(int leftAdd, int rightAdd, float steer, bool early, int before, int after)
+    {
+        FPSBusController bus = Play(3, 0, Cell(T.IntersectionTile, 2, 2, 0, 0, leftAdd, rightAdd), Cell(T.SchoolEndTile, 1, 2, 270));
+        KidState kid = AccountManager.Instance.CurrentKid.state;
+        kid.currentKidRightPath = before;
+        FPSBusTile tile = bus.levelCreatorRef.gridTiles[1, 1].GetComponent<FPSBusTile>();
+        IntersectionBezierSwitcher switcher = tile.GetComponentInChildren<IntersectionBezierSwitcher>();
+        Assert.Equal((leftAdd == 0, leftAdd != 0), (tile.isLeftPathGood, tile.isRightPathGood));
+        Assert.Same(Goals[0], leftAdd == 0 ? tile.intersectionLeftSign.sprite : tile.intersectionRightSign.sprite);
+
+        Touch("Start");
+        Until(() => early ? Z(bus) > -35 : bus.splineWalker.spline == null);
+        Steer(steer);
+        Until(() => bus.splineWalker.spline == (steer > 0 ? switcher.leftSpline : switcher.rightSpline) && bus.splineWalker.speed > 0);
+        Release();
+        Assert.Equal(after, kid.currentKidRightPath);
+        Assert.Equal(2 + (steer > 0 ? leftAdd : rightAdd), bus.currentPathTiles);
+        Assert.Empty(Debug.exceptions);
+    }
+
+    [Theory]
+    [InlineData(1, 0, false, true, 1, true, 2)]
+    [InlineData(1, 0, true, true, 5, false, 5)]
+    [InlineData(3, 1, false, false, 1, false, 4)]
+    [InlineData(3, 1, true, false, 3, true, 4)]
+    public void LevelEndUnlocksTheNextLevel_StarOnlyWhenEveryEventSucceeded(int level, int seed, bool stopAtLight, bool stopAtSchool, int unlocked, bool star, int unlockedAfter)
+    {
+        FPSBusController bus = Play(level, seed, Cell(T.StraightTileCrossing, 1, 2), Cell(T.SchoolEndTile, 1, 1));
+        KidState kid = AccountManager.Instance.CurrentKid.state;
+        kid.lastUnlockedLevel = unlocked;
+        GameObject[,] grid = bus.levelCreatorRef.gridTiles;
+        Touch("Start");
+        Until(() => Z(bus) > -8);
+        if (stopAtLight)
+        {
+            Touch("Stop");
+            Until(() => bus.splineWalker.speed == 0);
+            EngineLoop.Run(1, dt);
+            Until(() => !bus.engineRef.isStalled);
+            Touch("Start");
+        }
+        Until(() => bus.currentTile.gameObject == grid[0, 0] && Z(bus) > -30);
+        if (stopAtSchool) Touch("Stop");
+        Until(() => UnityEngine.Object.FindObjectOfType<UIEndGame>() != null, 40);
+        Transform ui = GameObject.Find("UI").transform;
+        Assert.Equal(new[] { star ? 1 : 0, star ? 0 : 1 }, new[] { "GoodPin(Clone)", "BadPin(Clone)" }.Select(n => ui.Cast<Transform>().Count(t => t.name == n)));
+        Assert.Equal((star, unlockedAfter), (kid.fullyCompletedLevels[level - 1], kid.lastUnlockedLevel));
+        Assert.Empty(Debug.exceptions);
+    }
 }
