@@ -5,16 +5,14 @@ using UnityEngine;
 using UnityEngine.UI;
 using T = BusStreetTileType;
 
-/// <summary>
-/// What the scene files and prefabs of level selection and first-person driving hold: the level
-/// prefabs "Levels/Level_N" with their tile prefabs (100 units a side, the road going along local
-/// +z), the bus with its cockpit seen by the main camera, the progress bar and the level buttons.
-/// </summary>
+/// <summary>What the level selection and first-person scenes and their prefabs hold: the levels "Levels/Level_N"
+/// and their tiles (100 units a side, the road along local +z), the bus, its cockpit under the main camera.</summary>
 static class FPSBusScene
 {
     public static readonly Sprite[] Goals = { new Sprite { name = "school" }, new Sprite { name = "house" }, new Sprite { name = "library" } };
 
     public static Vector3 V(float x, float y, float z) { return new Vector3(x, y, z); }
+    static Vector3 P(float x, float z) { return V(x, .5f, z); }
 
     public static GameObject Go(string name, Transform parent = null, float x = 0, float y = 0, float z = 0, bool active = true)
     {
@@ -38,17 +36,13 @@ static class FPSBusScene
         return go;
     }
 
-    static BezierCurve Curve(Transform parent, params Vector3[] points)
-    {
-        return Go("Curve", parent).Add<BezierCurve>(c => c.points = points);
-    }
-
+    static BezierCurve Curve(Transform parent, params Vector3[] points) { return Go("Curve", parent).Add<BezierCurve>(c => c.points = points); }
     static AudioClip Clip() { return AudioClip.Create("clip", 22050, 1, 44100, false); }
 
     static GameObject Tile(string name, Action<FPSBusTile> set, params Vector3[] road)
     {
         GameObject root = Resources.Asset(new GameObject(name)).Box(0, 100, true, 100);
-        root.Add<FPSBusTile>(t => { set(t); t.curve = Curve(root.transform, road); });
+        root.Add<FPSBusTile>(t => { set(t); t.curve = Curve(root.transform, road.Length > 0 ? road : new[] { P(0, -50), P(0, 50) }); });
         return root;
     }
 
@@ -65,28 +59,26 @@ static class FPSBusScene
     static GameObject Animals(Transform parent, string name, BezierCurve path)
     {
         GameObject group = Go(name, parent, active: false), animal = Go(name + "1", group.transform);
-        animal.Add<Animator>();
-        animal.Add<SplineWalker>(w => w.spline = path);
+        animal.Add<Animator>().gameObject.Add<SplineWalker>(w => w.spline = path);
         Go("Panic", animal.transform, active: false);
         return group;
     }
 
     static GameObject Crossing()
     {
-        GameObject tile = Tile("Crossing", t => t.isStraightRoad = true, V(0, .5f, -50), V(0, .5f, 50));
+        GameObject tile = Tile("Crossing", t => t.isStraightRoad = true);
         GameObject kids = Go("KidEvent", tile.transform, active: false), animals = Go("AnimalsEvent", tile.transform, active: false);
         GameObject kid = Go("Kid", kids.transform, 8, .5f, 5);
-        kid.Add<SplineWalker>(w => { w.enabled = false; w.spline = Curve(kids.transform, V(8, .5f, 5), V(1, .5f, 0)); });
+        kid.Add<SplineWalker>(w => { w.enabled = false; w.spline = Curve(kids.transform, P(8, 5), P(1, 0)); });
         GameObject skin = Go("Skin", kid.transform);
-        skin.Add<Animator>();
-        skin.Add<SkeletonAnimator>(s => s.skeletonDataAsset = new SkeletonDataAsset { skinNames = new[] { "Boy", "Girl", "Teacher" } });
+        skin.Add<Animator>().gameObject.Add<SkeletonAnimator>(s => s.skeletonDataAsset = new SkeletonDataAsset { skinNames = new[] { "Boy", "Girl", "Teacher" } });
         tile.Add<PedCrossingTileChildManager>(m =>
         {
             m.enabled = false; m.childs.Add(kid); m.closeDoorAudio = Clip();
             m.kidsWavingTrigger = Go("KidsWave", kids.transform, active: false).Box(-30, 4);
             m.busTrigger = Go("PickUpKidTrigger", kids.transform, active: false).Box(0, 20);
         });
-        BezierCurve path = Curve(animals.transform, V(-8, .5f, 0), V(8, .5f, 0));
+        BezierCurve path = Curve(animals.transform, P(-8, 0), P(8, 0));
         Lights(animals, false).Add<AudioSource>();
         animals.Add<AnimalCrossing>(a =>
         {
@@ -104,21 +96,21 @@ static class FPSBusScene
 
     static GameObject Intersection()
     {
-        GameObject tile = Tile("Intersection", t => t.isIntersection = true, V(0, .5f, -50), V(0, .5f, -10));
+        GameObject tile = Tile("Intersection", t => t.isIntersection = true, P(0, -50), P(0, -10));
         FPSBusTile fps = tile.GetComponent<FPSBusTile>();
         fps.intersectionLeftSign = Go("LeftSign", tile.transform).Add<SpriteRenderer>();
         fps.intersectionRightSign = Go("RightSign", tile.transform).Add<SpriteRenderer>();
         Go("Switcher", tile.transform).Box(-20, 10).Add<IntersectionBezierSwitcher>(s =>
         {
-            s.leftSpline = Curve(tile.transform, V(0, .5f, -10), V(0, .5f, 0), V(-20, .5f, 0), V(-50, .5f, 0));
-            s.rightSpline = Curve(tile.transform, V(0, .5f, -10), V(0, .5f, 0), V(20, .5f, 0), V(50, .5f, 0));
+            s.leftSpline = Curve(tile.transform, P(0, -10), P(0, 0), P(-20, 0), P(-50, 0));
+            s.rightSpline = Curve(tile.transform, P(0, -10), P(0, 0), P(20, 0), P(50, 0));
         });
         return tile;
     }
 
     static GameObject School()
     {
-        GameObject tile = Tile("School", t => { }, V(0, .5f, -50), V(0, .5f, 50));
+        GameObject tile = Tile("School", t => { });
         for (int i = 0; i < 3; i++) tile.GetComponent<FPSBusTile>().endTileChilds.Add(Go("Child" + i, tile.transform, active: false).Add<Animator>().gameObject);
         Go("DropKids", tile.transform).Box(-20, 30);
         Go("DeadEnd", tile.transform).Box(45, 10);
@@ -142,7 +134,7 @@ static class FPSBusScene
     public static void Level(int n, params BusStreetTiles[] cells)
     {
         GameObject root = Resources.Register("Levels/Level_" + n, new GameObject("Level_" + n));
-        GameObject straight = Tile("Straight", t => t.isStraightRoad = true, V(0, .5f, -50), V(0, .5f, 50)), school = School(), scenery = Scenery();
+        GameObject straight = Tile("Straight", t => t.isStraightRoad = true), school = School(), scenery = Scenery();
         var levelCreator = root.Add<FPSBusLevelCreator>(l =>
         {
             l.streetTiles = cells.ToList();
@@ -154,9 +146,8 @@ static class FPSBusScene
             l.emptyTiles = new[] { scenery, scenery, scenery }.ToList();
             l.straightTileCrossingPrefab = Crossing();
             l.intersectionPrefab = Intersection();
-            l.rightCurvePrefab = Tile("RightCurve", t => t.isRightCurve = true, V(0, .5f, -50), V(0, .5f, -22.4f), V(22.4f, .5f, 0), V(50, .5f, 0));
-            GameObject points = Go("Points", l.rightCurvePrefab.transform);
-            l.rightCurvePrefab.Add<CatmullRomSpline>(s => s.points = new[] { V(0, 0, -90), V(0, 0, -50), V(50, 0, 0), V(90, 0, 0) }.Select(p => Go("P", points.transform, p.x, p.y, p.z).transform).ToArray());
+            l.rightCurvePrefab = Tile("RightCurve", t => t.isRightCurve = true, P(0, -50), P(0, -22.4f), P(22.4f, 0), P(50, 0));
+            l.rightCurvePrefab.Add<CatmullRomSpline>(s => s.points = new[] { P(0, -90), P(0, -50), P(50, 0), P(90, 0) }.Select(p => Go("P", s.transform, p.x, 0, p.z).transform).ToArray());
         });
         root.Add<FPSBusLevelGrid>(g => g.levelCreatorRef = levelCreator);
     }
@@ -177,8 +168,7 @@ static class FPSBusScene
         GameObject Control(string name, float x, float y, float size)
         {
             GameObject go = Go(name, cam.transform, x, y, 5);
-            go.Add<BoxCollider>(b => b.size = V(size, size, .1f));
-            go.Add<MeshRenderer>();
+            go.Add<BoxCollider>(b => b.size = V(size, size, .1f)).gameObject.Add<MeshRenderer>();
             return go;
         }
         GameObject start = Control("Start", 1.5f, .1f, .6f), stop = Control("Stop", -1.5f, .1f, .6f), wheel = Control("Wheel", 0, -1.5f, 1.5f), wipers = Control("Wipers", 0, 1.5f, .8f);
@@ -199,9 +189,8 @@ static class FPSBusScene
         GameObject Dial(string name, float angle) { GameObject go = Go(name, cam.transform); go.transform.localEulerAngles = V(0, 0, angle); return go; }
         engine.busRef = controller; engine.startButton = start; engine.stopButton = stop; engine.splineWalker = walker;
         engine.needle = Dial("Needle", 0); engine.needleMaxAngle = Dial("NeedleMax", -100); engine.needleBOOST = Dial("NeedleBoost", -150);
-        engine.tutorialHand = Go("Hand", cam.transform);
-        engine.tutorialHand.Add<Animator>();
-        GameObject Glass(string name) { GameObject go = Go(name, body.transform); go.Add<MeshRenderer>(); return go; }
+        engine.tutorialHand = Go("Hand", cam.transform).Add<Animator>().gameObject;
+        GameObject Glass(string name) { return Go(name, body.transform).Add<MeshRenderer>().gameObject; }
         controller.busDrivingRef = driving; controller.engineRef = engine; controller.splineWalker = walker;
         controller.busParent = body; controller.busAnimator = body.Add<Animator>();
         controller.kidsNoise = Go("KidsNoise", bus.transform).Add<AudioSource>(a => a.clip = Clip());

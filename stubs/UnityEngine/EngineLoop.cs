@@ -96,7 +96,10 @@ namespace UnityEngine
         /// <summary>Clears the whole engine state: objects, time, coroutines, registered assets.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in GameObject.sceneObjects.Where(g => g.transform.parent == null).ToList()) DestroyNow(go);
+            // Until none is left: an OnDestroy may make an object (a singleton's Instance), which must go too.
+            List<GameObject> roots;
+            while ((roots = GameObject.sceneObjects.Where(g => g.transform.parent == null && !g.destroyed).ToList()).Count > 0)
+                foreach (GameObject go in roots) DestroyNow(go);
             GameObject.sceneObjects.Clear();
             coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); pendingActivation.Clear();
             loadingDepth = 0;
