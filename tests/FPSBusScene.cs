@@ -23,17 +23,11 @@ static class FPSBusScene
         return go;
     }
 
-    public static C Add<C>(this GameObject go, Action<C> set = null) where C : Component
-    {
-        C c = go.AddComponent<C>();
-        set?.Invoke(c);
-        return c;
-    }
+    public static C Add<C>(this GameObject go, Action<C> set = null) where C : Component { C c = go.AddComponent<C>(); set?.Invoke(c); return c; }
 
     static GameObject Box(this GameObject go, float z, float length, bool trigger = true, float width = 10)
     {
-        go.Add<BoxCollider>(b => { b.center = V(0, 0, z); b.size = V(width, 10, length); b.isTrigger = trigger; });
-        return go;
+        return go.Add<BoxCollider>(b => { b.center = V(0, 0, z); b.size = V(width, 10, length); b.isTrigger = trigger; }).gameObject;
     }
 
     static BezierCurve Curve(Transform parent, params Vector3[] points) { return Go("Curve", parent).Add<BezierCurve>(c => c.points = points); }
@@ -96,10 +90,11 @@ static class FPSBusScene
 
     static GameObject Intersection()
     {
-        GameObject tile = Tile("Intersection", t => t.isIntersection = true, P(0, -50), P(0, -10));
-        FPSBusTile fps = tile.GetComponent<FPSBusTile>();
-        fps.intersectionLeftSign = Go("LeftSign", tile.transform).Add<SpriteRenderer>();
-        fps.intersectionRightSign = Go("RightSign", tile.transform).Add<SpriteRenderer>();
+        GameObject tile = Tile("Intersection", t =>
+        {
+            t.isIntersection = true;
+            t.intersectionLeftSign = Go("LeftSign", t.transform).Add<SpriteRenderer>(); t.intersectionRightSign = Go("RightSign", t.transform).Add<SpriteRenderer>();
+        }, P(0, -50), P(0, -10));
         Go("Switcher", tile.transform).Box(-20, 10).Add<IntersectionBezierSwitcher>(s =>
         {
             s.leftSpline = Curve(tile.transform, P(0, -10), P(0, 0), P(-20, 0), P(-50, 0));
@@ -127,7 +122,7 @@ static class FPSBusScene
 
     public static BusStreetTiles Cell(T type, int x, int y, float rotation = 0, BusStreetTileWeather weather = 0, int leftAdd = 0, int rightAdd = 1)
     {
-        return new BusStreetTiles { type = type, position = new Vector2(x, y), rotation = rotation, weather = weather, leftTurnAddTiles = leftAdd, rightTurnAddTiles = rightAdd, path = BusStreetTilePath.PathOne };
+        return new BusStreetTiles { type = type, position = new Vector2(x, y), rotation = rotation, weather = weather, leftTurnAddTiles = leftAdd, rightTurnAddTiles = rightAdd };
     }
 
     /// <summary>Registers Levels/Level_n: the tile prefabs and the layout, the grid as wide and high as its cells.</summary>
@@ -139,13 +134,9 @@ static class FPSBusScene
         {
             l.streetTiles = cells.ToList();
             l.gridWidth = (int)cells.Max(c => c.position.x); l.gridHeight = (int)cells.Max(c => c.position.y);
-            l.offSetX = l.offSetZ = 100; l.goodPathTileCount = cells.Length;
-            l.currentGoalSprite = Goals.ToList();
-            l.straightTilePrefab = new[] { straight, straight, straight }.ToList();
-            l.schoolEndTiles = new[] { school, school, school }.ToList();
-            l.emptyTiles = new[] { scenery, scenery, scenery }.ToList();
-            l.straightTileCrossingPrefab = Crossing();
-            l.intersectionPrefab = Intersection();
+            l.offSetX = l.offSetZ = 100; l.goodPathTileCount = cells.Length; l.currentGoalSprite = Goals.ToList();
+            l.straightTilePrefab = Enumerable.Repeat(straight, 3).ToList(); l.schoolEndTiles = Enumerable.Repeat(school, 3).ToList(); l.emptyTiles = Enumerable.Repeat(scenery, 3).ToList();
+            l.straightTileCrossingPrefab = Crossing(); l.intersectionPrefab = Intersection();
             l.rightCurvePrefab = Tile("RightCurve", t => t.isRightCurve = true, P(0, -50), P(0, -22.4f), P(22.4f, 0), P(50, 0));
             l.rightCurvePrefab.Add<CatmullRomSpline>(s => s.points = new[] { P(0, -90), P(0, -50), P(50, 0), P(90, 0) }.Select(p => Go("P", s.transform, p.x, 0, p.z).transform).ToArray());
         });
@@ -155,13 +146,11 @@ static class FPSBusScene
     /// <summary>The "WheelsOnTheBusFPS" scene: the bus, its cockpit under the main camera, the progress bar, the game manager.</summary>
     public static void BuildFPS()
     {
-        GameObject bus = Go("Bus"), body = Go("Body", bus.transform), cam = Go("FPSCamera", null, 0, 1000, 0);
-        bus.Add<Rigidbody>();
-        bus.Box(0, 4, false, 2);
-        bus.Add<AudioSource>(a => a.clip = Clip());
+        GameObject bus = Go("Bus"), body = Go("Body", bus.transform), cam = Go("FPSCamera", null, 0, 1000, 0), ui = Go("UI"), coins = Go("Coins", ui.transform, 5);
+        bus.Add<Rigidbody>().gameObject.Box(0, 4, false, 2).Add<AudioSource>(a => a.clip = Clip());
         var walker = bus.Add<SplineWalker>(w => { w.enabled = false; w.lookForward = true; });
-        var controller = bus.Add<FPSBusController>(c => c.enabled = false);
-        var engine = bus.Add<FPSBusEngine>(e => e.enabled = false);
+        var c = bus.Add<FPSBusController>(b => b.enabled = false);
+        var e = bus.Add<FPSBusEngine>(b => b.enabled = false);
         cam.tag = "MainCamera";
         cam.Add<Camera>();
         Go("Cloud", cam.transform, 0, 20, 80).Add<Mover>(m => { m.MoveDirection = Vector3.right; m.Speed = 5; m.ChunkSize = 50; });
@@ -172,62 +161,50 @@ static class FPSBusScene
             return go;
         }
         GameObject start = Control("Start", 1.5f, .1f, .6f), stop = Control("Stop", -1.5f, .1f, .6f), wheel = Control("Wheel", 0, -1.5f, 1.5f), wipers = Control("Wipers", 0, 1.5f, .8f);
-        BusSteeringWheel Lit(string name) { return Go(name, wheel.transform).Add<BusSteeringWheel>(); }
-        var driving = wheel.Add<BusDriving>(d =>
+        GameObject Part(string name, GameObject parent, float angle = 0) { GameObject go = Go(name, parent.transform); go.transform.localEulerAngles = V(0, 0, angle); return go; }
+        GameObject Glass(string name) { return Part(name, body).Add<MeshRenderer>().gameObject; }
+        c.busDrivingRef = wheel.Add<BusDriving>(d =>
         {
-            d.bus = body; d.busEngineRef = engine; d.splineWalker = walker; d.isPosLocked = true;
-            d.steeringWheel = Lit("WheelLit").gameObject; d.steeringShadowWheel = Lit("WheelShadow").gameObject;
+            d.bus = body; d.busEngineRef = e; d.splineWalker = walker; d.isPosLocked = true;
+            d.steeringWheel = Part("WheelLit", wheel).Add<BusSteeringWheel>().gameObject; d.steeringShadowWheel = Part("WheelShadow", wheel).Add<BusSteeringWheel>().gameObject;
             d.center = Go("Center", bus.transform).transform; d.leftSide = Go("Left", bus.transform, -3).transform; d.rightSide = Go("Right", bus.transform, 3).transform;
         });
-        start.Add<BusStarter>(s => { s.isStarter = true; s.thisButton = start; s.otherButton = stop; s.engineRef = engine; });
-        stop.Add<BusStarter>(s => { s.thisButton = stop; s.otherButton = start; s.engineRef = engine; });
+        start.Add<BusStarter>(s => { s.isStarter = true; s.thisButton = start; s.otherButton = stop; s.engineRef = e; });
+        stop.Add<BusStarter>(s => { s.thisButton = stop; s.otherButton = start; s.engineRef = e; });
         var wiping = wipers.Add<FPSBusWipers>(w =>
         {
-            w.enabled = false; w.wiperCollider = wipers.GetComponent<BoxCollider>(); w.bus = controller; w.wiperSound = Clip();
-            w.wiperLeft = Go("WiperLeft", wipers.transform); w.wiperRight = Go("WiperRight", wipers.transform);
+            w.enabled = false; w.wiperCollider = wipers.GetComponent<BoxCollider>(); w.bus = c; w.wiperSound = Clip();
+            w.wiperLeft = Part("WiperLeft", wipers); w.wiperRight = Part("WiperRight", wipers);
         });
-        GameObject Dial(string name, float angle) { GameObject go = Go(name, cam.transform); go.transform.localEulerAngles = V(0, 0, angle); return go; }
-        engine.busRef = controller; engine.startButton = start; engine.stopButton = stop; engine.splineWalker = walker;
-        engine.needle = Dial("Needle", 0); engine.needleMaxAngle = Dial("NeedleMax", -100); engine.needleBOOST = Dial("NeedleBoost", -150);
-        engine.tutorialHand = Go("Hand", cam.transform).Add<Animator>().gameObject;
-        GameObject Glass(string name) { return Go(name, body.transform).Add<MeshRenderer>().gameObject; }
-        controller.busDrivingRef = driving; controller.engineRef = engine; controller.splineWalker = walker;
-        controller.busParent = body; controller.busAnimator = body.Add<Animator>();
-        controller.kidsNoise = Go("KidsNoise", bus.transform).Add<AudioSource>(a => a.clip = Clip());
-        controller.brakeSound = Go("Brake", bus.transform).Add<AudioSource>(a => a.clip = Clip());
-        controller.doorOpening = Clip();
-        controller.rainMat = new Material(Shader.Find("Rain")); controller.snowMat = new Material(Shader.Find("Snow"));
-        controller.dirtyWindshield = Glass("Windshield"); controller.dirtyUpperPartWindshield = Glass("UpperWindshield");
-        controller.leftWindows = Glass("LeftWindows"); controller.rightWindows = Glass("RightWindows");
-        controller.snowParticles = Go("Snow", body.transform, active: false);
-        controller.rainParticles = Go("Rain", body.transform, active: false); controller.raindropsParticles = Go("Raindrops", body.transform, active: false);
-        bus.Add<BusCustomization>(c =>
+        e.busRef = c; e.startButton = start; e.stopButton = stop; e.splineWalker = walker; e.tutorialHand = Part("Hand", cam).Add<Animator>().gameObject;
+        e.needle = Part("Needle", cam); e.needleMaxAngle = Part("NeedleMax", cam, -100); e.needleBOOST = Part("NeedleBoost", cam, -150);
+        c.engineRef = e; c.splineWalker = walker; c.busParent = body; c.busAnimator = body.Add<Animator>(); c.doorOpening = Clip();
+        c.kidsNoise = Part("KidsNoise", bus).Add<AudioSource>(a => a.clip = Clip()); c.brakeSound = Part("Brake", bus).Add<AudioSource>(a => a.clip = Clip());
+        c.rainMat = new Material(Shader.Find("Rain")); c.snowMat = new Material(Shader.Find("Snow"));
+        c.dirtyWindshield = Glass("Windshield"); c.dirtyUpperPartWindshield = Glass("UpperWindshield"); c.leftWindows = Glass("LeftWindows"); c.rightWindows = Glass("RightWindows");
+        c.snowParticles = Go("Snow", body.transform, active: false); c.rainParticles = Go("Rain", body.transform, active: false); c.raindropsParticles = Go("Drops", body.transform, active: false);
+        c.progressBar = ui.Add<Slider>();
+        bus.Add<BusCustomization>(b =>
         {
-            c.isFpsBus = true; c.busDrivingRef = driving; c.hullMeshes = new[] { Glass("Hull").GetComponent<MeshRenderer>() };
-            c.busColors = new[] { new paintColors { mainColor = Color.yellow }, new paintColors { mainColor = Color.red } };
+            b.isFpsBus = true; b.busDrivingRef = c.busDrivingRef; b.hullMeshes = new[] { Glass("Hull").GetComponent<MeshRenderer>() };
+            b.busColors = new[] { new paintColors { mainColor = Color.yellow }, new paintColors { mainColor = Color.red } };
         });
         bus.Add<FPSBusSettings>(s =>
         {
-            s.fpsBusRef = controller; s.engineRef = engine; s.boxColliderRef = bus.GetComponent<BoxCollider>(); s.windshieldColliderRef = wiping.wiperCollider;
-            s.busWipersRef = wiping; s.audioSourceRef = bus.GetComponent<AudioSource>(); s.splineWalkerRef = walker; s.cameraRef = cam;
-            s.wheel = driving.steeringWheel.GetComponent<BusSteeringWheel>(); s.wheelShadow = driving.steeringShadowWheel.GetComponent<BusSteeringWheel>();
+            s.fpsBusRef = c; s.engineRef = e; s.boxColliderRef = bus.GetComponent<BoxCollider>(); s.windshieldColliderRef = wiping.wiperCollider; s.busWipersRef = wiping;
+            s.audioSourceRef = bus.GetComponent<AudioSource>(); s.splineWalkerRef = walker; s.cameraRef = cam;
+            s.wheel = c.busDrivingRef.steeringWheel.GetComponent<BusSteeringWheel>(); s.wheelShadow = c.busDrivingRef.steeringShadowWheel.GetComponent<BusSteeringWheel>();
         });
         Go("TouchInput").Add<MultiTouchInputManager>(m => m.support3DColliders = true);
-
-        GameObject ui = Go("UI"), coins = Go("Coins", ui.transform, 5);
-        controller.progressBar = ui.Add<Slider>();
-        var loader = Go("SceneLoader").Add<SceneLoader>();
-        controller.gameManager = Go("GameManager").Add<FPSBusGameManager>(g =>
+        c.gameManager = Go("GameManager").Add<FPSBusGameManager>(g =>
         {
-            g.bus = controller; g.uiEndGame = EndScreenScene.Prefab(); g.sceneLoaderRef = loader;
-            g.progressBarImage = Go("Goal", ui.transform).Add<Image>();
+            g.bus = c; g.uiEndGame = EndScreenScene.Prefab(); g.progressBarImage = Go("Goal", ui.transform).Add<Image>();
+            g.sceneLoaderRef = EndScreenScene.Loader(bus, cam, ui, g.gameObject, null);
         });
-        loader.objectsToDisable = new[] { bus, cam, ui, controller.gameManager.gameObject, null };
         ui.Add<ProgressBarManager>(p =>
         {
-            p.coinPrefab = Resources.Asset(Go("Coin")); p.successfulEventPinPrefab = Resources.Asset(Go("GoodPin"));
-            p.unsuccessfulEventPinPrefab = Resources.Asset(Go("BadPin")); p.busHandle = Go("Handle", ui.transform);
-            p.gameManagerRef = controller.gameManager; p.coinTransform = coins.transform;
+            p.coinPrefab = Resources.Asset(Go("Coin")); p.successfulEventPinPrefab = Resources.Asset(Go("GoodPin")); p.unsuccessfulEventPinPrefab = Resources.Asset(Go("BadPin"));
+            p.busHandle = Go("Handle", ui.transform); p.gameManagerRef = c.gameManager; p.coinTransform = coins.transform;
             p.coinParticles = coins.Add<ParticleSystem>(); p.coinText = Go("CoinText", ui.transform).Add<Text>();
         });
     }

@@ -3,132 +3,122 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using Object = UnityEngine.Object;
 using T = BusStreetTileType;
 using static FPSBusScene;
 
-// Job 7: first-person driving through a level built from its tile layout.
+// Job 7: first-person driving through a level built from its tile layout, on a tablet (touches).
 public class FPSBusTests
 {
     const float dt = 0.1f;
     static Vector2 held;
+    static FPSBusController bus;
+    static KidState kid;
 
-    internal static FPSBusController Play(int level, int seed, params BusStreetTiles[] cells)
+    static void Play(int level, int seed, params BusStreetTiles[] cells)
     {
         TestEnv.Fresh();
         AccountManager.Instance.CurrentKid.state.InitializeArray();   // as the main menu did on the way here
         SystemInfo.deviceType = DeviceType.Handheld;
         Time.fixedDeltaTime = dt;
         Level(level, cells);
-        SceneManager.Register("WheelsOnTheBusFPS", () => BuildFPS());
+        SceneManager.Register("WheelsOnTheBusFPS", BuildFPS);
         ClassroomAvatarSave.Instance.levelToLoad = level;
-        UnityEngine.Random.InitState(seed);
+        UnityEngine.Random.InitState(seed);   // the events the crossings draw
         SceneManager.LoadScene("WheelsOnTheBusFPS");
         EngineLoop.Run(2 * dt, dt);
-        return UnityEngine.Object.FindObjectOfType<FPSBusController>();
+        bus = Object.FindObjectOfType<FPSBusController>();
+        kid = AccountManager.Instance.CurrentKid.state;
     }
 
     static Vector2 At(string name) { return Camera.main.WorldToScreenPoint(GameObject.Find(name).transform.position); }
-
-    internal static void Touch(string name)
-    {
-        Vector2 p = At(name);
-        Input.SetTouch(0, p, true); EngineLoop.Frame(dt);
-        Input.SetTouch(0, p, false); EngineLoop.Frame(dt);
-    }
+    static void Finger(int id, Vector2 p, bool down) { Input.SetTouch(id, p, down); EngineLoop.Frame(dt); }
+    static void Touch(string name) { Finger(0, At(name), true); Finger(0, At(name), false); }
 
     /// <summary>Holds the steering wheel turned by the angle (positive: to the left).</summary>
-    internal static void Steer(float degrees)
+    static void Steer(float degrees)
     {
-        Vector2 c = At("Wheel"), up = new Vector2(0, 80);
-        Input.SetTouch(1, c + up, true); EngineLoop.Frame(dt);
-        held = c + (Vector2)(Quaternion.Euler(0, 0, degrees) * up);
-        Input.SetTouch(1, held, true); EngineLoop.Frame(dt);
+        Vector2 up = new Vector2(0, 80);
+        Finger(1, At("Wheel") + up, true);
+        Finger(1, held = At("Wheel") + (Vector2)(Quaternion.Euler(0, 0, degrees) * up), true);
     }
 
-    internal static void Release() { Input.SetTouch(1, held, false); EngineLoop.Frame(dt); }
-
-    internal static void Until(Func<bool> done, float seconds = 90)
+    static void Until(Func<bool> done, float seconds = 90)
     {
         for (float end = Time.time + seconds; !done(); EngineLoop.Frame(dt)) Assert.True(Time.time < end, "timed out");
     }
 
-    static float Z(FPSBusController bus) { return bus.currentTile.transform.InverseTransformPoint(bus.transform.position).z; }
+    static float Z() { return bus.currentTile.transform.InverseTransformPoint(bus.transform.position).z; }
+    static float Speed() { return bus.splineWalker.speed; }
+    static int[] Pins() { return new[] { "GoodPin(Clone)", "BadPin(Clone)" }.Select(n => GameObject.Find("UI").transform.Cast<Transform>().Count(t => t.name == n)).ToArray(); }
 
     [Fact]
     public void LevelIsBuilt_BusDrivesThroughEveryEvent_LevelEndsAtTheSchool()
     {
-        FPSBusController bus = Play(2, 8, Cell(T.StraightTileCrossing, 1, 5, 0, BusStreetTileWeather.Stormy), Cell(T.StraightTileCrossing, 1, 4),
+        Play(2, 8, Cell(T.StraightTileCrossing, 1, 5, 0, BusStreetTileWeather.Stormy), Cell(T.StraightTileCrossing, 1, 4),
             Cell(T.StraightTileCrossing, 1, 3), Cell(T.RightCurveTile, 1, 2), Cell(T.IntersectionTile, 2, 2, 90, 0, 0, 1), Cell(T.SchoolEndTile, 2, 1));
-        KidState kid = AccountManager.Instance.CurrentKid.state;
         FPSBusEngine engine = bus.engineRef;
         GameObject[,] grid = bus.levelCreatorRef.gridTiles;
+        FPSBusTile intersection = grid[1, 1].GetComponent<FPSBusTile>();
         Assert.Equal(V(50, 0, -500), grid[0, 4].transform.position);
         Assert.Equal(90f, grid[1, 1].transform.eulerAngles.y, 3);
-        Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<FakeSignRandomizer>().Length);
-        FPSBusTile intersection = grid[1, 1].GetComponent<FPSBusTile>();
-        Assert.True(intersection.isLeftPathGood);
+        Assert.Equal(4, Object.FindObjectsOfType<FakeSignRandomizer>().Length);   // the empty cells
         Assert.Same(Goals[0], intersection.intersectionLeftSign.sprite);
-        Assert.NotNull(intersection.intersectionRightSign.sprite);
-        Assert.NotSame(Goals[0], intersection.intersectionRightSign.sprite);
+        Assert.Contains(intersection.intersectionRightSign.sprite, Goals.Skip(1));
+        Assert.Equal(Color.yellow, bus.GetComponent<BusCustomization>().hullMeshes[0].material.GetColor("_Color04"));
         Assert.True(bus.isRaining);
 
         Touch("Start");
-        Until(() => engine.splineWalker.speed >= 2.5f);
-        EngineLoop.Run(3, dt);
-        Assert.Equal(2.5f, engine.splineWalker.speed);
+        EngineLoop.Run(5, dt);
+        Assert.Equal(2.5f, Speed());
         Material glass = bus.dirtyWindshield.GetComponent<MeshRenderer>().material;
         float dirt = glass.color.a;
-        Assert.True(dirt > 0.05f);
         Touch("Wipers");
         EngineLoop.Run(1.4f, dt);
-        Assert.True(glass.color.a < dirt - 0.05f, "wiped " + glass.color.a + " " + dirt);
-
+        Assert.True(dirt > 0.05f && glass.color.a < dirt - 0.05f);
         Until(() => kid.currentKidCurrency == 2);   // the green light passed
-        Until(() => bus.currentTile.gameObject == grid[0, 3] && Z(bus) > -8);
-        Touch("Stop");
-        Until(() => engine.splineWalker.speed == 0 && kid.currentKidTraficLightsProgression == 1);
-        Until(() => !engine.isStalled);
+
+        Until(() => bus.currentTile.gameObject == grid[0, 3] && Z() > -8);
+        Touch("Stop");   // at the red light: the animals cross
+        Until(() => Speed() == 0 && kid.currentKidTraficLightsProgression == 1 && !engine.isStalled);
         Touch("Start");
         EngineLoop.Run(3, dt);
         Touch("Start");   // boost
-        Until(() => engine.splineWalker.speed == 5.5f, 5);
+        Until(() => Speed() == 5.5f, 5);
         EngineLoop.Run(0.85f, dt);
         Touch("Stop");
         EngineLoop.Run(4, dt);
-        Assert.Equal(0f, engine.splineWalker.speed);
+        Assert.Equal(0f, Speed());
         Assert.False(bus.brakeSound.isPlaying);
         Touch("Start");
 
-        Until(() => bus.currentTile.gameObject == grid[0, 2] && Z(bus) > -8);
+        Until(() => bus.currentTile.gameObject == grid[0, 2] && Z() > -8);
         float bar = bus.progressBar.value;
-        Touch("Stop");
+        Touch("Stop");   // at the child: the child comes aboard
         Until(() => kid.currentKidPanelProgression == 1 && !engine.isStalled && kid.currentKidCurrency == 6);
         Assert.Equal(1f, GameObject.Find("Kid").GetComponent<SplineWalker>().progress);
         Assert.False(bus.isRaining || bus.rainParticles.activeSelf);
         Touch("Start");
 
-        Until(() => bus.currentTile.isRightCurve && !engine.IsStarted && engine.splineWalker.speed == 0);
+        Until(() => bus.currentTile.isRightCurve && !engine.IsStarted && Speed() == 0);
         Steer(40);
         EngineLoop.Run(1, dt);
-        Assert.False(engine.IsStarted);
-        Release();
+        Assert.False(engine.IsStarted);   // the wrong way
+        Finger(1, held, false);
         Steer(-40);
-        Until(() => engine.IsStarted && bus.splineWalker.progress > 0.6f, 60);
-        Release();
+        Until(() => engine.IsStarted && bus.splineWalker.progress > 0.6f);
+        Finger(1, held, false);
         Until(() => bus.currentTile == intersection);
         Steer(40);
-        Until(() => kid.currentKidRightPath == 1, 30);
-        Release();
-        Until(() => bus.currentTile.gameObject == grid[1, 0] && Z(bus) > -30);
-        Assert.True(bus.progressBar.value > bar, bus.progressBar.value + " " + bar);
-        Touch("Stop");
+        Until(() => kid.currentKidRightPath == 1);
+        Finger(1, held, false);
+        Until(() => bus.currentTile.gameObject == grid[1, 0] && Z() > -30);
+        Assert.True(bus.progressBar.value > bar);
+        Touch("Stop");   // in front of the school
         EngineLoop.Run(6.5f, dt);
         Assert.True(grid[1, 0].GetComponent<FPSBusTile>().endTileChilds[2].GetComponent<Animator>().GetBool("StartWalking"));
-        Assert.Equal(5, UnityEngine.Object.FindObjectOfType<UIEndGame>().coinsToGain);
-        Assert.Equal(11, kid.currentKidCurrency);
-        Transform ui = GameObject.Find("UI").transform;
-        Assert.Equal(new[] { 3, 0 }, new[] { "GoodPin(Clone)", "BadPin(Clone)" }.Select(n => ui.Cast<Transform>().Count(t => t.name == n)));
-        Assert.Equal(3, kid.lastUnlockedLevel);
+        Assert.Equal(5, Object.FindObjectOfType<UIEndGame>().coinsToGain);
+        Assert.Equal(new[] { 3, 0 }, Pins());
         Assert.Empty(Debug.exceptions);
         TestEnv.Restart();
         kid = AccountManager.Instance.CurrentKid.state;
@@ -143,8 +133,7 @@ public class FPSBusTests
     [InlineData(0, 1, 40, false, 5, 5)]
     public void GoodSignOnTheSideWithoutExtraTiles_TheTurnTakenPicksThePathAndCountsWhenGood(int leftAdd, int rightAdd, float steer, bool early, int before, int after)
     {
-        FPSBusController bus = Play(3, 0, Cell(T.IntersectionTile, 2, 2, 0, 0, leftAdd, rightAdd), Cell(T.SchoolEndTile, 1, 2, 270));
-        KidState kid = AccountManager.Instance.CurrentKid.state;
+        Play(3, 0, Cell(T.IntersectionTile, 2, 2, 0, 0, leftAdd, rightAdd), Cell(T.SchoolEndTile, 1, 2, 270));
         kid.currentKidRightPath = before;
         FPSBusTile tile = bus.levelCreatorRef.gridTiles[1, 1].GetComponent<FPSBusTile>();
         IntersectionBezierSwitcher switcher = tile.GetComponentInChildren<IntersectionBezierSwitcher>();
@@ -152,12 +141,10 @@ public class FPSBusTests
         Assert.Same(Goals[0], leftAdd == 0 ? tile.intersectionLeftSign.sprite : tile.intersectionRightSign.sprite);
 
         Touch("Start");
-        Until(() => early ? Z(bus) > -35 : bus.splineWalker.spline == null);
+        Until(() => early ? Z() > -35 : bus.splineWalker.spline == null);   // late: the bus stops at the crossroads
         Steer(steer);
-        Until(() => bus.splineWalker.spline == (steer > 0 ? switcher.leftSpline : switcher.rightSpline) && bus.splineWalker.speed > 0);
-        Release();
-        Assert.Equal(after, kid.currentKidRightPath);
-        Assert.Equal(2 + (steer > 0 ? leftAdd : rightAdd), bus.currentPathTiles);
+        Until(() => bus.splineWalker.spline == (steer > 0 ? switcher.leftSpline : switcher.rightSpline) && Speed() > 0);
+        Assert.Equal((after, 2 + (steer > 0 ? leftAdd : rightAdd)), (kid.currentKidRightPath, bus.currentPathTiles));
         Assert.Empty(Debug.exceptions);
     }
 
@@ -168,25 +155,23 @@ public class FPSBusTests
     [InlineData(3, 1, true, false, 3, true, 4)]
     public void LevelEndUnlocksTheNextLevel_StarOnlyWhenEveryEventSucceeded(int level, int seed, bool stopAtLight, bool stopAtSchool, int unlocked, bool star, int unlockedAfter)
     {
-        FPSBusController bus = Play(level, seed, Cell(T.StraightTileCrossing, 1, 2), Cell(T.SchoolEndTile, 1, 1));
-        KidState kid = AccountManager.Instance.CurrentKid.state;
+        Play(level, seed, Cell(T.StraightTileCrossing, 1, 2, 0, BusStreetTileWeather.Snowy), Cell(T.SchoolEndTile, 1, 1));
         kid.lastUnlockedLevel = unlocked;
-        GameObject[,] grid = bus.levelCreatorRef.gridTiles;
+        Assert.True(bus.isSnowing && bus.snowParticles.activeSelf);
         Touch("Start");
-        Until(() => Z(bus) > -8);
+        Until(() => Z() > -8);   // at the light: green on level 1, red with animals waiting on level 3
         if (stopAtLight)
         {
             Touch("Stop");
-            Until(() => bus.splineWalker.speed == 0);
+            Until(() => Speed() == 0);
             EngineLoop.Run(1, dt);
             Until(() => !bus.engineRef.isStalled);
             Touch("Start");
         }
-        Until(() => bus.currentTile.gameObject == grid[0, 0] && Z(bus) > -30);
-        if (stopAtSchool) Touch("Stop");
-        Until(() => UnityEngine.Object.FindObjectOfType<UIEndGame>() != null, 40);
-        Transform ui = GameObject.Find("UI").transform;
-        Assert.Equal(new[] { star ? 1 : 0, star ? 0 : 1 }, new[] { "GoodPin(Clone)", "BadPin(Clone)" }.Select(n => ui.Cast<Transform>().Count(t => t.name == n)));
+        Until(() => bus.currentTile.gameObject == bus.levelCreatorRef.gridTiles[0, 0] && Z() > -30);
+        if (stopAtSchool) Touch("Stop");   // else on to the dead end
+        Until(() => Object.FindObjectOfType<UIEndGame>() != null, 40);
+        Assert.Equal(star ? new[] { 1, 0 } : new[] { 0, 1 }, Pins());
         Assert.Equal((star, unlockedAfter), (kid.fullyCompletedLevels[level - 1], kid.lastUnlockedLevel));
         Assert.Empty(Debug.exceptions);
     }

@@ -12,8 +12,7 @@ public class LevelSelectionTests
 {
     const float dt = 0.1f;
 
-    /// <summary>Opens the level selection for a kid with the given unlocks; returns the level buttons, laid out
-    /// as the content's grid layout would: five a row.</summary>
+    /// <summary>Opens the level map for a kid with these unlocks; the buttons, laid out five a row as the content's grid layout would.</summary>
     static Transform[] Open(int lastUnlocked, bool paid = false)
     {
         TestEnv.Fresh();
@@ -53,8 +52,7 @@ public class LevelSelectionTests
         Assert.Equal(buttons[0].localPosition + V(0, -200, 0), bus.localPosition);
         Assert.Equal(1, AccountManager.Instance.CurrentKid.state.lastLevelPlayed);
         EngineLoop.Run(0.5f, dt);
-        Assert.Equal("WheelsOnTheBusFPS", SceneManager.GetActiveScene().name);
-        Assert.Equal(1, ClassroomAvatarSave.Instance.levelToLoad);
+        Assert.Equal(("WheelsOnTheBusFPS", 1), (SceneManager.GetActiveScene().name, ClassroomAvatarSave.Instance.levelToLoad));
         EngineLoop.Frame(dt);
         Assert.Equal(V(50, 0, -200), Object.FindObjectOfType<FPSBusLevelCreator>().gridTiles[0, 1].transform.position);
         Assert.Empty(Debug.exceptions);
