@@ -49,6 +49,22 @@ namespace UnityEngine
             held[button] = buttonHeld;
         }
 
+        /// <summary>A finger down (Began, then Moved when it moves) or lifted (Ended) at a screen point.</summary>
+        public static void SetTouch(int fingerId, Vector2 position, bool fingerDown)
+        {
+            int i = touchList.FindIndex(t => t.fingerId == fingerId);
+            if (i < 0)
+            {
+                if (fingerDown) touchList.Add(new Touch { fingerId = fingerId, position = position, phase = TouchPhase.Began });
+                return;
+            }
+            Touch touch = touchList[i];
+            if (!fingerDown) touch.phase = TouchPhase.Ended;
+            else if (touch.phase != TouchPhase.Began && touch.position != position) touch.phase = TouchPhase.Moved;
+            touch.position = position;
+            touchList[i] = touch;
+        }
+
         /// <summary>Holds or releases a key.</summary>
         public static void SetKey(KeyCode key, bool keyHeld)
         {
