@@ -8,8 +8,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXPlayer, WindowsPlayer, LinuxPlayer, IPhonePlayer, Android, WebGLPlayer, OSXEditor, WindowsEditor, LinuxEditor }
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum RuntimePlatform { LinuxPlayer, IPhonePlayer, Android, WebGLPlayer }
+    public enum DeviceType { Handheld, Desktop }
     public enum SystemLanguage
     {
         Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
@@ -38,8 +38,6 @@ namespace UnityEngine
                 return Enum.TryParse(english.Split(' ')[0], out SystemLanguage lang) ? lang : SystemLanguage.Unknown;
             }
         }
-        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
-        public static void Quit() { }
     }
 
     public static class SystemInfo
@@ -83,21 +81,10 @@ namespace UnityEngine
             File.WriteAllLines(FilePath, Values.Select(p => Uri.EscapeDataString(p.Key) + "\t" + Uri.EscapeDataString(p.Value)));
         }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
-        public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            return Values.TryGetValue(key, out string v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue;
-        }
-        public static void SetFloat(string key, float value) { Set(key, value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return Values.TryGetValue(key, out string v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
-        }
     }
 
     public class TextAsset : Object
@@ -152,17 +139,12 @@ namespace UnityEngine
             byte[] bytes = File.ReadAllBytes(file);
             return new TextAsset(File.ReadAllText(file), bytes) { name = Path.GetFileName(path) };
         }
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            return registered.Where(p => p.Key == path || p.Key.StartsWith(path.TrimEnd('/') + "/")).Select(p => p.Value).OfType<T>().ToArray();
-        }
         public static Object GetBuiltinResource(Type type, string path)
         {
             var asset = (Object)Activator.CreateInstance(type, true);
             asset.name = Path.GetFileNameWithoutExtension(path);
             return asset;
         }
-        public static void UnloadUnusedAssets() { }
     }
 
     public static class Debug
@@ -179,8 +161,6 @@ namespace UnityEngine
             exceptions.Add(e);
             if (!quiet) Console.Error.WriteLine(e);
         }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     /// <summary>Stand-in for the Android Java bridge: answers java/util/Locale from the machine's culture.</summary>
@@ -188,7 +168,6 @@ namespace UnityEngine
     {
         internal readonly CultureInfo culture;
         internal AndroidJavaObject(CultureInfo culture) { this.culture = culture; }
-        public AndroidJavaObject(string className, params object[] args) { }
 
         public T Call<T>(string methodName, params object[] args)
         {

@@ -63,9 +63,8 @@ namespace UnityEngine
                 Time.frameCount++;
                 Time.unscaledDeltaTime = dt;
                 Time.realtimeSinceStartup += dt;
-                Time.deltaTime = dt * Time.timeScale;
+                Time.deltaTime = dt;
                 Time.time += Time.deltaTime;
-                Time.timeSinceLevelLoad += Time.deltaTime;
                 StoreAnswers();
                 while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
                 {
@@ -367,11 +366,6 @@ namespace UnityEngine
             invokes.RemoveAll(i => i.target == target && (method == null || i.method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return invokes.Any(i => i.target == target && (method == null || i.method == method));
-        }
-
         static void RunInvokes()
         {
             foreach (InvokeEntry i in invokes.OrderBy(i => i.at).ToList())
@@ -423,28 +417,6 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
-
     public static class Time
     {
         public static float time { get; internal set; }
@@ -452,18 +424,15 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime = 0.02f;
-        public static float timeScale = 1f;
         public static int frameCount { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static float timeSinceLevelLoad { get; internal set; }
-        public static float unscaledTime { get { return realtimeSinceStartup; } }
         internal static bool inFixedStep;
         static float frameDelta;
 
         internal static void Reset()
         {
-            time = 0f; frameDelta = 0f; unscaledDeltaTime = 0f; fixedTime = 0f; fixedDeltaTime = 0.02f; timeScale = 1f;
-            frameCount = 0; realtimeSinceStartup = 0f; timeSinceLevelLoad = 0f; inFixedStep = false;
+            time = 0f; frameDelta = 0f; unscaledDeltaTime = 0f; fixedTime = 0f; fixedDeltaTime = 0.02f;
+            frameCount = 0; realtimeSinceStartup = 0f; inFixedStep = false;
         }
     }
 }

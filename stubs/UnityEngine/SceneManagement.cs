@@ -47,7 +47,6 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject go in GameObject.sceneObjects.Where(g => g.transform.parent == null && !g.keepOnLoad).ToList())
                 EngineLoop.DestroyNow(go);
             active = new Scene { name = name, buildIndex = buildOrder.IndexOf(name) };
-            Time.timeSinceLevelLoad = 0f;
             builders.TryGetValue(name, out Action build);
             EngineLoop.BuildScene(build ?? (() => { }));
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
