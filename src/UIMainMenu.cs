@@ -227,9 +227,7 @@ public class UIMainMenu : MonoBehaviour
         customBtn.GetComponent<Button>().interactable = true;
         unlockButton.SetActive(false);
 
-        // A restore can unlock before the popup was ever opened, with no popup to close.
-        if (iapManager != null)
-            FullVersionIAP.Instance.RemovePurchaseCompletedObserver(iapManager.Close);
+        FullVersionIAP.Instance.RemovePurchaseCompletedObserver(iapManager.Close);
         FullVersionIAP.Instance.RemovePurchaseCompletedObserver(UnlockAll);
         FullVersionIAP.Instance.RemoveRestorePurchaseCompletedObserver(UnlockAll);
     }

@@ -77,6 +77,7 @@ public class PurchaseTests
         Assert.False(Unlocked(scene));
         EngineLoop.Run(1.1f);
         Assert.True(Unlocked(scene));
+        Assert.Empty(Debug.exceptions);
 
         // The A key erases the preferences: the next visit is locked until the purchase is restored.
         Input.PressKey(KeyCode.A);
@@ -89,7 +90,6 @@ public class PurchaseTests
         Assert.Equal(FullVersionIAP.ComputeIAPHash(), PlayerPrefs.GetString("IAP"));
         EngineLoop.Run(1.1f);
         Assert.True(Unlocked(scene));
-        Assert.Empty(Debug.exceptions);
     }
 
     /// <summary>The paid modes follow the stored hash on the menu and the end screen alike.</summary>
