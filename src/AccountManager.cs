@@ -79,13 +79,12 @@ public sealed class AccountManager
         }
 
         System.IO.File.Delete(ConstantPath.PATH_USER_DATA);
-        // The language comes from PlayerPrefs but is applied to the outgoing user object.
-        // InitializeAccount then resets currentLanguage from Language(), which reads that user
-        // before it is replaced.
+        // The language comes from PlayerPrefs and is applied to the new user object, so
+        // InitializeAccount keeps it through Language().
+        user = new UserData();
         if(PlayerPrefs.HasKey("language")) {
             Instance.SetLanguage(PlayerPrefs.GetString("language"));
         }
-        user = new UserData();
         InitializeAccount(null, null);
 
         KidData currentKid = this.CurrentKid;

@@ -19,6 +19,7 @@ public class AccountTests
         account.UpdateTimeOnCurrentKid(600);
         account.SetSound(false);
         account.SetLanguage("es");
+        TranslationManager.Instance.SetLanguage("es");
         account.Accent = 3;
 
         TestEnv.Restart();
@@ -32,8 +33,9 @@ public class AccountTests
         Assert.Equal("es", account.Language());
         Assert.Equal(3, account.Accent);
 
-        // The guest logs out: the data is set aside; a parent logs in and the guest's kid joins the account.
+        // The guest logs out: the data is set aside, the chosen language stays; a parent logs in and the guest's kid joins the account.
         account.LogOut();
+        Assert.Equal("es", account.Language());
         Assert.True(File.Exists(ConstantPath.PATH_USER_DATA_NOT_LOGGED_IN));
         account.InitializeAccount("parent@example.com", "token-1");
         KidData attached = account.AttachNonLoggedInKid();
