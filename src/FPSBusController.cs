@@ -33,6 +33,9 @@ public class FPSBusController : MonoBehaviour
 
     public float overallProgress = 0.07f;
 
+    // The curve the walker was on when the bar last counted a share.
+    BezierCurve progressSpline;
+
 
 
     // Tiles in Path
@@ -224,6 +227,13 @@ public class FPSBusController : MonoBehaviour
     void Update()
 
     {
+
+        // A share is added once the walker has moved on from a curve to the next one.
+        if (splineWalker.spline != null && splineWalker.spline != progressSpline)
+        {
+            if (progressSpline != null) overallProgress += 0.87f / currentPathTiles;
+            progressSpline = splineWalker.spline;
+        }
 
         if (progressBar != null)
 
@@ -686,8 +696,6 @@ public class FPSBusController : MonoBehaviour
             splineWalker.nextSpline = temp.curve;
 
 
-
-            if (currentTile != null) overallProgress += 0.87f / currentPathTiles;
 
             currentTile = other.GetComponent<FPSBusTile>();
 

@@ -45,7 +45,11 @@ public class FPSBusTests
 
     static void Until(Func<bool> done, float seconds = 90)
     {
-        for (float end = Time.time + seconds; !done(); EngineLoop.Frame(dt)) Assert.True(Time.time < end, "timed out");
+        for (float end = Time.time + seconds, bar = bus.progressBar.value; !done(); bar = bus.progressBar.value, EngineLoop.Frame(dt))
+        {
+            Assert.True(Time.time < end, "timed out");
+            Assert.True(bus.progressBar.value >= bar, "the progress bar went back");
+        }
     }
 
     static float Z() { return bus.currentTile.transform.InverseTransformPoint(bus.transform.position).z; }
