@@ -53,8 +53,9 @@ public class DragableStickers : MultiTouchDragableObject
         if (!isColliderContainsStickers)
         {
             // Dropped outside every collider: the far-off position marks the slot as unplaced
-            // before the object is destroyed.
+            // and it is no longer a door sticker before the object is destroyed.
             AccountManager.Instance.CurrentKid.state.stickerPositions[stickerIndex] = new Vector3(-1000, -1000, -1000);
+            AccountManager.Instance.CurrentKid.state.doorStickers[stickerIndex] = false;
             customRef.placedStickers[stickerIndex] = false;
             SaveUpdate();
             // Removed from the list before Destroy so no destroyed reference remains there.

@@ -169,7 +169,7 @@ public class CustomizationTests
         Assert.False(State.doorStickers[2]);
         Near(new Vector3(-1.5f, 0.5f, 0), State.stickerPositions[2]);
 
-        // Entering again: the sticker is back, placed once, and can be dragged off the bus.
+        // Entering again: the sticker is back, placed once, and can be dragged onto the door, then off the bus.
         s = Load("Customization");
         Transform sticker = Sticker(s.bus2D, 2);
         Near(new Vector3(-1.5f, 0.5f, 0), sticker.localPosition);
@@ -177,10 +177,12 @@ public class CustomizationTests
         s.nextSection.Press();
         s.buttons["BuySticker"][2].GetComponent<Button>().Press();
         Assert.Single(s.bus2D.GetComponentsInChildren<DragableStickers>(true));
+        Drag(sticker.position, new Vector3(2.1f, 0.5f, 0));
+        Assert.True(State.doorStickers[2]);
         Drag(sticker.position, new Vector3(0, 4, 0));
         EngineLoop.Frame();
         Assert.True(sticker == null);
-        Assert.Equal(Removed, State.stickerPositions[2]);
+        Assert.Equal((Removed, false), (State.stickerPositions[2], State.doorStickers[2]));
         Assert.Equal(Removed, State.stickerPositions[0]);
         Assert.False(s.custom.placedStickers[2]);
         Assert.Empty(s.bus2D.allStickers);
