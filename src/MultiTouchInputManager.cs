@@ -38,6 +38,8 @@ public class MultiTouchInputManager :MonoBehaviour {
 
             draggedColliders.Add(i, obj);
             obj.transform.parent = transform;
+            // Off until a finger takes it, so it triggers nothing where it was made.
+            obj.SetActive(false);
         }
 	}
 
@@ -91,9 +93,10 @@ public class MultiTouchInputManager :MonoBehaviour {
 				{
                     TouchDown(touch.position, touch.fingerId);
                 
-                    // The collider appears at touch start but is not moved to the finger until the
-                    // first Moved phase.
-                    GetCollider(touch.fingerId);
+                    // The collider appears at touch start, under the finger, not where it was last left.
+                    Vector3 pos = Camera.main.ScreenToWorldPoint(touch.position);
+                    pos.z = 0;
+                    GetCollider(touch.fingerId).transform.position = pos;
                 }
 				if (touch.phase == TouchPhase.Moved)
 				{
@@ -109,7 +112,7 @@ public class MultiTouchInputManager :MonoBehaviour {
 						GetCollider(touch.fingerId).transform.position = pos;
 					}
 				}
-				if (touch.phase == TouchPhase.Ended)
+				if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
 				{
 					if (GetCollider(touch.fingerId) != null)
 					{
@@ -222,6 +225,11 @@ public class MultiTouchInputManager :MonoBehaviour {
                               
                 {
                     pickedUpObj = hit.collider.gameObject.GetComponent<MultiTouchObject>();
+                    // A locked or disabled object takes no touch, as in the 2D checks below.
+                    if (pickedUpObj != null && (pickedUpObj.IsLock || !pickedUpObj.enabled))
+                    {
+                        pickedUpObj = null;
+                    }
                     var renderer = hit.collider.transform.GetComponent<Renderer>();
 
                     //if we do not get the renderer on that object, maybe the object has been created by code, not need to check its childs
@@ -229,8 +237,11 @@ public class MultiTouchInputManager :MonoBehaviour {
                     {
                         renderer = hit.collider.transform.GetComponentInChildren<Renderer>();
                     }
-                    // Fails if the hit object and its children have no Renderer.
-                    pickedUpObjSortingOrder = renderer.sortingOrder;
+                    // Without a Renderer on the object or its children the order stays at -1.
+                    if (renderer != null)
+                    {
+                        pickedUpObjSortingOrder = renderer.sortingOrder;
+                    }
                 }
             }
 
@@ -261,7 +272,7 @@ public class MultiTouchInputManager :MonoBehaviour {
 
                 if (hit1Renderer == null)
                 {
-                    return 1;
+                    return hit2Renderer == null ? 0 : 1;
                 }
                 if (hit2Renderer == null)
                 {

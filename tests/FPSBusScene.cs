@@ -154,13 +154,15 @@ static class FPSBusScene
         cam.tag = "MainCamera";
         cam.Add<Camera>();
         Go("Cloud", cam.transform, 0, 20, 80).Add<Mover>(m => { m.MoveDirection = Vector3.right; m.Speed = 5; m.ChunkSize = 50; });
-        GameObject Control(string name, float x, float y, float size)
+        GameObject Control(string name, float x, float y, float size, bool drawn = true)
         {
             GameObject go = Go(name, cam.transform, x, y, 5);
-            go.Add<BoxCollider>(b => b.size = V(size, size, .1f)).gameObject.Add<MeshRenderer>();
+            go.Add<BoxCollider>(b => b.size = V(size, size, .1f));
+            if (drawn) go.Add<MeshRenderer>();
             return go;
         }
-        GameObject start = Control("Start", 1.5f, .1f, .6f), stop = Control("Stop", -1.5f, .1f, .6f), wheel = Control("Wheel", 0, -1.5f, 1.5f), wipers = Control("Wipers", 0, 1.5f, .8f);
+        // The wipers' hit area on the windshield is drawn by nothing.
+        GameObject start = Control("Start", 1.5f, .1f, .6f), stop = Control("Stop", -1.5f, .1f, .6f), wheel = Control("Wheel", 0, -1.5f, 1.5f), wipers = Control("Wipers", 0, 1.5f, .8f, false);
         GameObject Part(string name, GameObject parent, float angle = 0) { GameObject go = Go(name, parent.transform); go.transform.localEulerAngles = V(0, 0, angle); return go; }
         GameObject Glass(string name) { return Part(name, body).Add<MeshRenderer>().gameObject; }
         c.busDrivingRef = wheel.Add<BusDriving>(d =>

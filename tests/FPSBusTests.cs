@@ -77,6 +77,11 @@ public class FPSBusTests
         Assert.Equal(2.5f, Speed());
         Material glass = bus.dirtyWindshield.GetComponent<MeshRenderer>().material;
         float dirt = glass.color.a;
+        FPSBusWipers wipers = GameObject.Find("Wipers").GetComponent<FPSBusWipers>();
+        wipers.enabled = false;   // switched off, they take no touch
+        Touch("Wipers");
+        Assert.True(wipers.wiperCollider.enabled);
+        wipers.enabled = true;
         Touch("Wipers");
         EngineLoop.Run(1.4f, dt);
         Assert.True(dirt > 0.05f && glass.color.a < dirt - 0.05f);

@@ -25,6 +25,7 @@ public class MainMenuTests
             Assert.True(locked.activeSelf);
         foreach (string paid in new[] { "Calterel", "Service", "Custom" })
             Assert.False(scene.ButtonNamed(paid).interactable);
+        Assert.True(scene.ButtonNamed("Restore").gameObject.activeSelf);   // hidden on Android only
         scene.ButtonNamed("Calterel").Press();
         Assert.NotNull(scene.logo.wheels.sprite);
 
@@ -95,5 +96,28 @@ public class MainMenuTests
             EngineLoop.Frame();
         }
         Assert.Equal(clicked, !scene.tree.GetComponent<BoxCollider2D>().enabled);
+    }
+
+    [Fact]
+    public void OnATablet_AFingerBrushingOverTheTreeShakesIt_ALaterTapOnTheBusStandReachesOnlyTheBus()
+    {
+        TestEnv.Fresh();
+        SystemInfo.deviceType = DeviceType.Handheld;
+        MainMenuScene scene = MainMenuScene.Load();
+        scene.tree.canBeTriggeredOver = scene.tree.onTouchDownClick = true;
+        foreach (var (x, y, down) in new[] { (5f, 3f, true), (2f, 0f, true), (2f, 0f, false) })
+        {
+            Input.SetTouch(0, Camera.main.WorldToScreenPoint(new Vector3(x, y, 0)), down);
+            EngineLoop.Frame();
+        }
+        EngineLoop.Run(3.5f);   // the birds are back
+        Vector2 stand = Camera.main.WorldToScreenPoint(new Vector3(-3, -2.5f, 0));   // clear of the tree
+        Input.SetTouch(0, stand, true);
+        EngineLoop.Frame();
+        Input.SetTouch(0, stand, false);
+        EngineLoop.Run(0.1f);
+        Assert.Single(AnalyticsService.hits, h => h.action == "Tree birds");
+        Assert.Single(AnalyticsService.hits, h => h.action == "BusParent");
+        Assert.Empty(Debug.exceptions);
     }
 }
