@@ -9,10 +9,6 @@ public class DisableForPlatform : MonoBehaviour {
 
     void Awake()
     {
-        // Runs before any platform check, so with this call every object is disabled or destroyed
-        // whatever the flags say.
-        Disable();
-
         if ((Application.platform == RuntimePlatform.Android) && disableIfAndroid)
             Disable();
         else if ((Application.platform == RuntimePlatform.IPhonePlayer) && disableIfiOS)

@@ -63,7 +63,9 @@ class MainMenuScene
         menu.lockedCustom = EndScreenScene.Child(menu.customBtn, "Locked");
         menu.unlockButton = Button(canvas, "Unlock").gameObject;
         menu.unlockButton.GetComponent<Button>().onClick.AddPersistentListener(menu, "ToggleInAppPopUp");
-        Button(canvas, "Restore").onClick.AddPersistentListener(menu, "RestorePurchases");
+        Button restore = Button(canvas, "Restore");
+        restore.onClick.AddPersistentListener(menu, "RestorePurchases");
+        restore.gameObject.AddComponent<DisableForPlatform>().disableIfAndroid = true;   // the store restores by itself there
         Button mute = Button(canvas, "Mute");
         mute.onClick.AddPersistentListener(menu, "MuteUnMute");
         menu.muteButtonImage = mute.gameObject.AddComponent<Image>();
