@@ -48,6 +48,10 @@ public class MultiTouchDragableObject : MultiTouchObject {
     {
         startPos = transform.position;
         lastPosLastMovement = startPos;
+        // Until the pointer gives a target the object stays where it is, and the movements of an
+        // earlier drag are forgotten.
+        destPos = startPos;
+        lstLastMovement.Clear();
         InDrag = true;
     }
 

@@ -48,9 +48,8 @@ public class MultiTouchObject : MonoBehaviour {
         }
         set
         {
-			// Unlocking cancels any touch still held, so a press made before locking ends on
-			// unlock.
-			if (value == false)
+			// Locking cancels any touch still held, so a press made before locking ends there.
+			if (value == true)
 			{
 				CancelTouch();
 			}
