@@ -302,7 +302,7 @@ public sealed class AccountManager
         if(System.IO.File.Exists(ConstantPath.PATH_USER_DATA_NOT_LOGGED_IN))
         {
             UserData notLoggedInUser = FileManager.DeserializeData<UserData>(ConstantPath.PATH_USER_DATA_NOT_LOGGED_IN);
-            if(notLoggedInUser.currentKid != null && notLoggedInUser.currentKid.firstname != GuestFirstName)
+            if(notLoggedInUser != null && notLoggedInUser.currentKid != null && notLoggedInUser.currentKid.firstname != GuestFirstName)
             {
                 nlik = notLoggedInUser.currentKid;
             }

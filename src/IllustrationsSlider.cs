@@ -164,6 +164,8 @@ public class IllustrationsSlider : SwipableObject
         yield return Yielders.Get(1.25f);
 
         illustrationTwo.transform.position = illustrationOneStartPos.position;
+        // The object that slid out is parked at the second start position, as in SlidePrev.
+        illustrationOne.transform.position = illustrationTwoStartPos.position;
         GameObject tempGo = illustrationTwo;
         illustrationTwo = illustrationOne;
         illustrationOne = tempGo;

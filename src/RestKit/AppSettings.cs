@@ -137,7 +137,7 @@ namespace RestKit
         }
 
         /* url production */
-        public static string contentHost = "http://content-cdn.example/" + Environment.ToString().ToLower() + "/" + appName + "/manifest.xml";
+        public static string contentHost = "https://content-cdn.example/" + Environment.ToString().ToLower() + "/" + appName + "/manifest.xml";
 
         public static string uservoiceURL = "http://feedback-portal.example/";
     }
