@@ -16,6 +16,7 @@ public class SchoolController : MonoBehaviour
 
 	DragableCalterelBus bus;
 	bool isEndGameSpawned;
+	bool isEndGameStarted;
 
 	private void OnTriggerEnter2D(Collider2D other)
 	{
@@ -37,8 +38,9 @@ public class SchoolController : MonoBehaviour
 				};
 			}
 
-			if(!isEndGameSpawned)
+			if(!isEndGameStarted)
 			{
+				isEndGameStarted = true;
 				StartCoroutine(EndGame());
 			}
 		}

@@ -95,11 +95,15 @@ public class CalterelBusTests
         Assert.Equal(0f, Shader.GetGlobalFloat("_RainGlobalAlpha"));
         Assert.False(s.land.rainController.RainDropsGO.activeSelf);
         Assert.Equal(47.5f, bus.transform.position.x, 0);
+        Vector3 atSchool = bus.transform.position + Vector3.left * 1.5f;   // lifted off the school and set back: still one end
+        Drag(atSchool, atSchool + Vector3.up * 6, 10);
+        Drag(atSchool + Vector3.up * 6, atSchool, 10);
+        Release();
         EngineLoop.Run(16f);
         Assert.False(kid.gameObject.activeSelf);
         Assert.False(bus.enabled);
         Assert.Same(Object.FindObjectOfType<SchoolController>().transform, kid.transform.parent);
-        Assert.Equal(2, Object.FindObjectOfType<UIEndGame>().coinsToGain);
+        Assert.Equal(2, Assert.Single(Object.FindObjectsOfType<UIEndGame>()).coinsToGain);
         Assert.Equal(2, AccountManager.Instance.CurrentKid.state.currentKidCurrency);
         Assert.False(ClassroomAvatarSave.Instance.isCalterelBus);
         Assert.Empty(Debug.exceptions);
