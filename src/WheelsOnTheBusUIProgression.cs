@@ -64,7 +64,7 @@ public class WheelsOnTheBusUIProgression : MonoBehaviour
     /// </summary>
     public void TurnOnStar(Vector3 mousePosition)
     {
-        if (stars.Length > turnedOnStars)
+        if (stars.Length > completedSerie)
         {
             GameObject flyingStar = Instantiate(flyingStarPrefab, Input.mousePosition, Quaternion.identity, flyingStarParent.transform);
             // The slot index goes with the callback params, so the star that lands lights its own
@@ -113,8 +113,9 @@ public class WheelsOnTheBusUIProgression : MonoBehaviour
         if (turnedOnStars > 0)
         {
             // Decrements first, so the star that turns off is the last one counted, at index count
-            // minus one.
+            // minus one, and the next star launched flies to that slot.
             --turnedOnStars;
+            --completedSerie;
             stars[turnedOnStars].GetComponent<Image>().sprite = TurnedOffStarSprite;
             iTween.ShakeScale(stars[turnedOnStars], new Vector3(0.5f, 0, 0), 1f);
 

@@ -84,6 +84,21 @@ public class NurseryRhymeTests
         Assert.Empty(Debug.exceptions);
     }
 
+    [Fact]
+    public void StarsInFlightNeverPassTheLastSlotAndATurnedOffStarIsTheNextToLight()
+    {
+        NurseryScene s = Load(spectator: false);
+        EngineLoop.Run(0.3f, Dt);   // verse 0's two stars
+        Image[] slots = s.stars.starParent.GetComponentsInChildren<Image>();
+        s.stars.TurnOnStar(Vector3.zero);
+        EngineLoop.Run(1f, Dt);
+        s.stars.TurnOffStar();
+        for (int i = 0; i < 3; i++) s.stars.TurnOnStar(Vector3.zero);   // the third finds both slots with a star on its way
+        EngineLoop.Run(1f, Dt);
+        Assert.All(slots, star => Assert.Equal("on", star.sprite?.name));
+        Assert.Empty(Debug.exceptions);
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
