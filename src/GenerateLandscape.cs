@@ -143,10 +143,10 @@ public class GenerateLandscape : MonoBehaviour
 				_tempVec += Vector3.right * nodeTangeantWeight;
 				spline.nodes[i].SetDirection(_tempVec);
 			}
-			
-			// Trees stop 1.5 node spacings before the end; with 10 nodes, 100 - 16.7 = 83.3.
-			_activeLength = spline.Length - spline.Length / (nodeNumber - 1) * 1.5f;
 		}
+
+		// Trees stop 1.5 node spacings before the end; with 10 nodes, 100 - 16.7 = 83.3.
+		_activeLength = spline.Length - spline.Length / (spline.nodes.Count - 1) * 1.5f;
 	}
 
 	public void GenerateGeometry()
@@ -174,7 +174,7 @@ public class GenerateLandscape : MonoBehaviour
 			path[i] = new Vector2(_tempVec.x, _tempVec.y);
 		}
 		// The last road point is the final node, so the path always ends exactly there.
-		_tempVec = spline.nodes[nodeNumber - 1].position;
+		_tempVec = spline.nodes[spline.nodes.Count - 1].position;
 		path[colliderResolution - 1] = new Vector2(_tempVec.x, _tempVec.y);
 		path[colliderResolution] = new Vector2(transform.position.x + length, -50);
 		path[colliderResolution + 1] = new Vector2(transform.position.x, -50);

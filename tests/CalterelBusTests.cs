@@ -109,6 +109,19 @@ public class CalterelBusTests
         Assert.Empty(Debug.exceptions);
     }
 
+    [Fact]
+    public void GivenNodesMakeTheRoadToTheirLastNodeWithTheTreesSpreadAlongIt()
+    {
+        CalterelBusScene s = Open(CalterelBusScene.Build);
+        s.land.Clear();
+        s.land.GenerateSpline(Enumerable.Range(0, 9).Select(i => new SplineNode(new Vector3(15 * i, 0), new Vector3(15 * i + 5, 0))).ToList());
+        s.land.GenerateGeometry();
+        EngineLoop.Frame();
+        Assert.Equal(new Vector2(120, 0), s.land.terrainCollider.points[99]);
+        Assert.True(s.land.propsParent.Cast<Transform>().Where(t => t.name.StartsWith("Tree")).Max(t => t.position.x) > 50);
+        Assert.Empty(Debug.exceptions);
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
