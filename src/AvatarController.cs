@@ -1425,11 +1425,12 @@ public class AvatarController : MultiTouchDragableObject
 						}
 				}
 
-				// Step 3 is the full cure: it clears the ailment and every bandage, so later
-				// FixBones calls return early.
+				// Step 3 is the full cure: it clears the ailment, its cure progress and every
+				// bandage, so later FixBones calls return early and a new ailment starts uncured.
 				if (step == 3)
 				{
 						ailment = AILMENTS.NULL;
+						cureStep = 0;
 
 						RemoveBandages();
 								AnimTrigger("Expression/Happy");

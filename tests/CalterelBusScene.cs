@@ -10,7 +10,8 @@ class CalterelBusScene
     public DragableCalterelBus bus;
     public GenerateLandscape land;
 
-    static readonly SkeletonDataAsset kidSkins = new SkeletonDataAsset { skinNames = new[] { "Boy", "Girl", "Teacher", "BoyBack" } };
+    static readonly SkeletonDataAsset kidSkins = new SkeletonDataAsset { skinNames = new[] { "Boy", "Girl", "Teacher", "BoyBack" },
+        slotNames = "HeadScratch01 HeadScratch02 HeadSicknessColor HeadSicknessSweat HeadBump ForearmLBandage ForearmRBandage LegLBandage LegRBandage LegsSittingFrontBandageLeft LegsSittingFrontBandageRight".Split(' ') };
 
     /// <summary>Camera, touch input, scene loader and the bus; the scene opens as the menu opens it.</summary>
     public static CalterelBusScene Base(Vector3 busAt, Vector3 camAt, float camSize)

@@ -191,6 +191,24 @@ public class CalterelBusTests
         Assert.Empty(Debug.exceptions);
     }
 
+    [Fact]
+    public void AnAilmentAfterAFullCureStaysUntilItIsCured()
+    {
+        AvatarController kid = null;
+        Open(() =>
+        {
+            CalterelBusScene scene = CalterelBusScene.Base(new Vector3(-20, 1.5f), new Vector3(0, 0, -10), 10);
+            kid = CalterelBusScene.Kid(null, new Vector3(2, 1), null);
+            return scene;
+        });
+        kid.InflictAilment(AILMENTS.SICK);
+        kid.DoCure(3);
+        kid.InflictAilment(AILMENTS.FEVER);
+        Assert.Equal(AILMENTS.FEVER, kid.GetAilment());
+        Assert.NotNull(kid.SpineCharacter.GetComponent<Spine.Unity.SkeletonAnimator>().skeleton.FindSlot("HeadSicknessSweat").attachment);
+        Assert.Empty(Debug.exceptions);
+    }
+
     [Theory]
     [InlineData(0f, 0f, true, true)]
     [InlineData(1.5f, 0f, false, true)]
