@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -82,6 +83,24 @@ public class NurseryRhymeTests
         EngineLoop.Run(0.2f, Dt);
         Assert.Equal(new[] { true, true }, s.Lit().Take(2));
         Assert.Empty(Debug.exceptions);
+    }
+
+    [Fact]
+    public void TimeStampsParseOnADeviceWritingDecimalCommas()
+    {
+        CultureInfo before = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            NurseryScene s = Load(spectator: true);
+            EngineLoop.Frame(Dt);
+            Assert.Equal(1.2f, s.lyrics.lyricsTotalDuration[0], 3);   // 0.2 + 0.4 + 0.6
+            Assert.Empty(Debug.exceptions);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = before;
+        }
     }
 
     [Fact]

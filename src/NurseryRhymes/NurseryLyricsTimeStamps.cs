@@ -110,16 +110,16 @@ namespace NurseryRhymes
                     List<float> lyricTimes = new List<float>();
 
                     // Each line is text, a tab, then the per-word times. The last tab field is
-                    // skipped, so lines must end with a trailing tab field. Times use the device
-                    // culture.
+                    // skipped, so lines must end with a trailing tab field. Times are written with
+                    // a dot, whatever the device culture.
                     var strTime = line.Split('\t');
                     sentenceToWrite.Add(strTime[0]);
                     for(int i = 1; i < strTime.Length - 1; i++)
                     {
                         // Each stored value is compared with AudioSource.time as a start time. The
                         // summed total is only recorded.
-                        lyricTimes.Add(float.Parse(strTime[i]));
-                        lyricTotalDuration += float.Parse(strTime[i]);
+                        lyricTimes.Add(float.Parse(strTime[i], System.Globalization.CultureInfo.InvariantCulture));
+                        lyricTotalDuration += float.Parse(strTime[i], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     lyricsTotalDuration.Add(lyricTotalDuration);
                     lyricsLength.Add(lyricTimes);
