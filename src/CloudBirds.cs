@@ -44,11 +44,12 @@ public class CloudBirds : MonoBehaviour
 	IEnumerator ResetBirdsInTrees()
 	{
 		// The reset happens at 3 s, before the 5 s flight ends, so the birds snap back partway
-		// through the flight.
+		// through the flight; the flight is stopped first so it does not carry them on.
 		yield return Yielders.Get(3f);
 
 		for (int i = 0; i < birds.Length; i++)
 		{
+			iTween.Stop(birds[i]);
 			birds[i].transform.localPosition = initialBirdsPositions[i];
 		}
 

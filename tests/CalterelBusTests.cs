@@ -285,6 +285,7 @@ public class CalterelBusTests
         EngineLoop.Run(2f);
         Assert.True(hen.triggerCollider.enabled);
         Assert.True(birds.GetComponent<BoxCollider2D>().enabled);
+        Assert.Equal(new Vector3(0, 1), birds.birds[0].transform.localPosition);   // back in the cloud, their flight stopped
 
         // The bus scares the hen back, punches the cloud it is lifted into, and sends the rabbit to its burrow.
         Vector3 start = s.bus.transform.position;
