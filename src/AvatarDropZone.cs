@@ -46,6 +46,7 @@ public class AvatarDropZone : MonoBehaviour {
 			return DoReset(avControl);
 		}
 		if(onlyAcceptKidsWithNothingOrABasketBall && avControl.GetHeld() != null) {
+			return DoReset(avControl);
 		}
 		if(kidsOnly && avControl.IsTeacher == true) {
 			return DoReset(avControl);
