@@ -27,7 +27,7 @@ public class SchoolController : MonoBehaviour
 			// Freezing X stops the bus at the trigger, and the wheel motors are switched off so
 			// they no longer drive it.
 			other.GetComponent<Rigidbody2D>().freezeRotation = true;
-			other.GetComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.FreezePositionX;
+			other.GetComponent<Rigidbody2D>().constraints |= RigidbodyConstraints2D.FreezePositionX;
 			foreach (WheelJoint2D joint in other.GetComponents<WheelJoint2D>())
 			{
 				joint.useMotor = false;

@@ -21,10 +21,12 @@ namespace NurseryRhymes
 		private readonly  Vector3 moveAmount = new Vector3(1, 0, 0);
 
         private Vector3 tutorialHandStartPosition = new Vector3();
+        private Vector3 busStartPosition;
 
         void Start()
         {
             tutorialHandStartPosition = tutorialHand.transform.position;
+            busStartPosition = bus.transform.position;
         }
 
         public IEnumerator EnableTutorialHand()
@@ -87,9 +89,9 @@ namespace NurseryRhymes
 
         IEnumerator AnimatingBus()
         {
-			Vector3 hornButtonStartPosition = bus.transform.position;
-			// Rolls the bus 1 unit left in 0.666 s and back in 1 s, from the position read at the
-			// start of this run.
+			Vector3 hornButtonStartPosition = busStartPosition;
+			// Rolls the bus 1 unit left in 0.666 s and back in 1 s, from where it stood at Start, so
+			// a tap during an earlier roll does not take a mid-roll position as home.
 			iTween.MoveTo(bus, iTween.Hash("position", hornButtonStartPosition - moveAmount , "time", 0.666f, "easetype", iTween.EaseType.easeInOutQuad));
 
 			yield return Yielders.Get(0.666f);

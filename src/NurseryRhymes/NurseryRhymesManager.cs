@@ -133,7 +133,7 @@ namespace NurseryRhymes
 
 		private void Update()
 		{
-			if (Input.GetKey(KeyCode.A))
+			if (Input.GetKeyDown(KeyCode.A))
 			{
 				EndScene();
 			}
