@@ -95,13 +95,30 @@ public class CalterelBusTests
         Assert.Equal(0f, Shader.GetGlobalFloat("_RainGlobalAlpha"));
         Assert.False(s.land.rainController.RainDropsGO.activeSelf);
         Assert.Equal(47.5f, bus.transform.position.x, 0);
+        Vector3 atSchool = bus.transform.position + Vector3.left * 1.5f;   // lifted off the school and set back: still one end
+        Drag(atSchool, atSchool + Vector3.up * 6, 10);
+        Drag(atSchool + Vector3.up * 6, atSchool, 10);
+        Release();
         EngineLoop.Run(16f);
         Assert.False(kid.gameObject.activeSelf);
         Assert.False(bus.enabled);
         Assert.Same(Object.FindObjectOfType<SchoolController>().transform, kid.transform.parent);
-        Assert.Equal(2, Object.FindObjectOfType<UIEndGame>().coinsToGain);
+        Assert.Equal(2, Assert.Single(Object.FindObjectsOfType<UIEndGame>()).coinsToGain);
         Assert.Equal(2, AccountManager.Instance.CurrentKid.state.currentKidCurrency);
         Assert.False(ClassroomAvatarSave.Instance.isCalterelBus);
+        Assert.Empty(Debug.exceptions);
+    }
+
+    [Fact]
+    public void GivenNodesMakeTheRoadToTheirLastNodeWithTheTreesSpreadAlongIt()
+    {
+        CalterelBusScene s = Open(CalterelBusScene.Build);
+        s.land.Clear();
+        s.land.GenerateSpline(Enumerable.Range(0, 9).Select(i => new SplineNode(new Vector3(15 * i, 0), new Vector3(15 * i + 5, 0))).ToList());
+        s.land.GenerateGeometry();
+        EngineLoop.Frame();
+        Assert.Equal(new Vector2(120, 0), s.land.terrainCollider.points[99]);
+        Assert.True(s.land.propsParent.Cast<Transform>().Where(t => t.name.StartsWith("Tree")).Max(t => t.position.x) > 50);
         Assert.Empty(Debug.exceptions);
     }
 
@@ -171,6 +188,24 @@ public class CalterelBusTests
         Assert.Equal(taken ? 5 : 900, kid.SpineCharacter.GetComponent<Renderer>().sortingOrder);
         bool sentBack = !taken && !rules.Contains("stay");
         Assert.Equal(sentBack ? Vector3.zero : new Vector3(2, 1), kid.transform.position);
+        Assert.Empty(Debug.exceptions);
+    }
+
+    [Fact]
+    public void AnAilmentAfterAFullCureStaysUntilItIsCured()
+    {
+        AvatarController kid = null;
+        Open(() =>
+        {
+            CalterelBusScene scene = CalterelBusScene.Base(new Vector3(-20, 1.5f), new Vector3(0, 0, -10), 10);
+            kid = CalterelBusScene.Kid(null, new Vector3(2, 1), null);
+            return scene;
+        });
+        kid.InflictAilment(AILMENTS.SICK);
+        kid.DoCure(3);
+        kid.InflictAilment(AILMENTS.FEVER);
+        Assert.Equal(AILMENTS.FEVER, kid.GetAilment());
+        Assert.NotNull(kid.SpineCharacter.GetComponent<Spine.Unity.SkeletonAnimator>().skeleton.FindSlot("HeadSicknessSweat").attachment);
         Assert.Empty(Debug.exceptions);
     }
 
@@ -250,6 +285,7 @@ public class CalterelBusTests
         EngineLoop.Run(2f);
         Assert.True(hen.triggerCollider.enabled);
         Assert.True(birds.GetComponent<BoxCollider2D>().enabled);
+        Assert.Equal(new Vector3(0, 1), birds.birds[0].transform.localPosition);   // back in the cloud, their flight stopped
 
         // The bus scares the hen back, punches the cloud it is lifted into, and sends the rabbit to its burrow.
         Vector3 start = s.bus.transform.position;

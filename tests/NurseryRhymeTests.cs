@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -81,6 +82,39 @@ public class NurseryRhymeTests
         Assert.Equal(new[] { true, false }, s.Lit().Take(2));
         EngineLoop.Run(0.2f, Dt);
         Assert.Equal(new[] { true, true }, s.Lit().Take(2));
+        Assert.Empty(Debug.exceptions);
+    }
+
+    [Fact]
+    public void TimeStampsParseOnADeviceWritingDecimalCommas()
+    {
+        CultureInfo before = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            NurseryScene s = Load(spectator: true);
+            EngineLoop.Frame(Dt);
+            Assert.Equal(1.2f, s.lyrics.lyricsTotalDuration[0], 3);   // 0.2 + 0.4 + 0.6
+            Assert.Empty(Debug.exceptions);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = before;
+        }
+    }
+
+    [Fact]
+    public void StarsInFlightNeverPassTheLastSlotAndATurnedOffStarIsTheNextToLight()
+    {
+        NurseryScene s = Load(spectator: false);
+        EngineLoop.Run(0.3f, Dt);   // verse 0's two stars
+        Image[] slots = s.stars.starParent.GetComponentsInChildren<Image>();
+        s.stars.TurnOnStar(Vector3.zero);
+        EngineLoop.Run(1f, Dt);
+        s.stars.TurnOffStar();
+        for (int i = 0; i < 3; i++) s.stars.TurnOnStar(Vector3.zero);   // the third finds both slots with a star on its way
+        EngineLoop.Run(1f, Dt);
+        Assert.All(slots, star => Assert.Equal("on", star.sprite?.name));
         Assert.Empty(Debug.exceptions);
     }
 
