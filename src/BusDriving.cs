@@ -167,7 +167,8 @@ public class BusDriving : MultiTouchDragableObject
         if (isLeftDrifting)
         {
             // The bus slides sideways only on straight tiles; on any other tile except an
-            // intersection the drift stops and the bus heads back to centre.
+            // intersection the drift stops and the bus heads back to centre. Before the first tile
+            // is met, as on an intersection, the drift waits.
             if(bus.GetComponentInParent<FPSBusController>().currentTile != null && 
                bus.GetComponentInParent<FPSBusController>().currentTile.isStraightRoad)
             {
@@ -180,7 +181,8 @@ public class BusDriving : MultiTouchDragableObject
                     bus.transform.localPosition.y,
                     bus.transform.localPosition.z);
             }
-            else if (!bus.GetComponentInParent<FPSBusController>().currentTile.isIntersection)
+            else if (bus.GetComponentInParent<FPSBusController>().currentTile != null &&
+                     !bus.GetComponentInParent<FPSBusController>().currentTile.isIntersection)
             {
                 driftProgress = 0f;
                 isLeftDrifting = false;
@@ -200,7 +202,8 @@ public class BusDriving : MultiTouchDragableObject
                     bus.transform.localPosition.y,
                     bus.transform.localPosition.z);
             }
-            else if (!bus.GetComponentInParent<FPSBusController>().currentTile.isIntersection)
+            else if (bus.GetComponentInParent<FPSBusController>().currentTile != null &&
+                     !bus.GetComponentInParent<FPSBusController>().currentTile.isIntersection)
             {
                 driftProgress = 0f;
                 isRightDrifting = false;
