@@ -47,7 +47,8 @@ public class ChargerController : MultiTouchButton
 	{
 		base.OnTouchDown();
 
-		// Blocks repeat taps until Charge or Full turns the collider back on.
+		// Blocks repeat taps until Charge or Full turns the collider back on; a plugged tap on a full
+		// battery starts neither, so it turns it back on at once.
 		_boxCollider.enabled = false;
 		if (busMaintenance.ChargerIsPlugged)
 		{
@@ -59,13 +60,17 @@ public class ChargerController : MultiTouchButton
 				// Each charge adds 0.2, so five taps fill the battery from 0.
 				StartCoroutine(Charge(0.25F));
 			}
+			else
+			{
+				_boxCollider.enabled = true;
+			}
 		}
 		else
 		{
-			// An unplugged tap reuses Full to turn input back on after 1.2 s.
+			// An unplugged tap reuses Full to turn input back on after 1.2 s, without the reward.
 			animator.SetTrigger("Unplugged");
 
-			StartCoroutine(Full(0.5F));
+			StartCoroutine(Full(0.5F, false));
 		}
 	}
 
@@ -90,7 +95,7 @@ public class ChargerController : MultiTouchButton
 			// back on 1.3 s later.
 			draggablePlug.ForceUnplug();
 
-			StartCoroutine(Full(0.6F));
+			StartCoroutine(Full(0.6F, true));
 
 		}
 		else
@@ -100,11 +105,14 @@ public class ChargerController : MultiTouchButton
 		}
 	}
 
-	IEnumerator Full(float p_duration)
+	IEnumerator Full(float p_duration, bool p_charged)
 	{
 		pumpRef.enabled = false;
 
-		GoogleAnalyticsSingleton.Instance.LogEvent("Service Station", "Fully Charged", string.Empty);
+		if (p_charged)
+		{
+			GoogleAnalyticsSingleton.Instance.LogEvent("Service Station", "Fully Charged", string.Empty);
+		}
 		
 		yield return Yielders.Get(p_duration);
 
@@ -114,6 +122,9 @@ public class ChargerController : MultiTouchButton
 		pumpRef.enabled = true;
 		_boxCollider.enabled = true;
 
-		SoundManager.Instance.PlaySound("sfx/SFX_CleanReward");
+		if (p_charged)
+		{
+			SoundManager.Instance.PlaySound("sfx/SFX_CleanReward");
+		}
 	}
 }

@@ -61,6 +61,7 @@ public class ServiceStationTests
         }
         Assert.Equal(1f, s.gauges.ElectricGaugeFill.localScale.x, 4);
         Assert.True(s.gauges.ElectricGaugeFXs[0].activeSelf);
+        Assert.Single(AnalyticsService.hits, h => h.action == "Fully Charged");
         EngineLoop.Run(1.5f);
         Assert.False(bus.ChargerIsPlugged);
         Assert.Equal(new Vector3(-6, 0, 0), s.plug.transform.position);
@@ -191,6 +192,7 @@ public class ServiceStationTests
         Assert.True(s.charger.animator.GetBool("Unplugged"));
         Assert.True(s.charger.unpluggedIconGO.activeSelf);
         Assert.Equal(0f, s.bus.electricityLevel);
+        Assert.DoesNotContain(AnalyticsService.hits, h => h.action == "Fully Charged");
 
         // Plugged in, a tap charges 0.2 a quarter second later while the wire lights up; the pump waits.
         Drag(5, home, socket);
@@ -208,6 +210,13 @@ public class ServiceStationTests
         EngineLoop.Run(0.3f);
         Assert.Equal(1f, s.charger.animateWire.wireRenderer.material.GetFloat("_Mask"));
 
+        // Still plugged when the battery is filled otherwise, a tap charges no more and the charger still takes taps.
+        s.bus.ChargeBattrery(0.8f);
+        Tap(s.charger.transform.position);
+        EngineLoop.Run(1.5f);
+        Assert.Equal(1f, s.bus.electricityLevel);
+        Assert.True(s.charger.GetComponent<BoxCollider2D>().enabled);
+
         // Touching the plugged plug unplugs it; let go away from the socket, it goes back.
         Drag(5, s.plug.transform.position, new Vector3(0, -1, 0));
         Assert.False(s.bus.ChargerIsPlugged);
@@ -216,7 +225,6 @@ public class ServiceStationTests
         Assert.Equal(home, s.plug.transform.position);
 
         // A full battery takes no plug and no charge.
-        s.bus.ChargeBattrery(0.8f);
         Drag(5, home, socket);
         EngineLoop.Run(0.6f);
         Assert.False(s.bus.ChargerIsPlugged);
@@ -226,6 +234,7 @@ public class ServiceStationTests
         EngineLoop.Run(0.5f);
         Assert.True(s.charger.animator.GetBool("Unplugged"));
         Assert.Equal(1f, s.bus.electricityLevel);
+        Assert.DoesNotContain(AnalyticsService.hits, h => h.action == "Fully Charged");
         Assert.Empty(Debug.exceptions);
     }
 }
