@@ -29,9 +29,9 @@ public class GarageCanonGrabber : MultiTouchDragableObject {
 
     protected override void OnDrag()
     {
-        // Normalizing the raw pixel position divides by its length, so x depends on the y position
-        // too, not only on screen width.
-        normedMousePos = Vector3.Normalize(Input.mousePosition);
+        // The pixel position divided by the screen size, so x runs from 0 at the left edge to 1 at
+        // the right whatever the y position and the resolution.
+        normedMousePos = new Vector3(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height, 0f);
         if (normedMousePos.x < 0.35f)
         {
             Debug.Log(normedMousePos.x);

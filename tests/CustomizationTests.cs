@@ -219,6 +219,8 @@ public class CustomizationTests
         Assert.Equal(CustomizationScene.Colors[5].mainColor, s.canon.cannonPipe.color);
         Assert.Equal(CustomizationScene.Colors[5].mainColor, s.bus2D.primaryHullcolor[0].color);
         Assert.False(s.canon.paintFumes[0].isPlaying);
+        Drag(s.handle.transform.position, new Vector3(-3, 0, 0));   // a third of the screen across: not yet
+        Assert.False(s.canon.paintFumes[0].isPlaying);
         Drag(s.handle.transform.position, new Vector3(7, 0, 0));
         Assert.True(s.canon.paintFumes[0].isPlaying);
         Assert.Equal(CustomizationScene.Colors[5].mainColor, s.canon.paintFumes[0].main.startColor.color);
