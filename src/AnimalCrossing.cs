@@ -44,13 +44,12 @@ public class AnimalCrossing : MonoBehaviour
         // Index 0 plays the chicken panic; other groups do not react.
         if (randomAnimal == 0)
         {
-            
+            // The event and sound go once for the group; each animal then panics.
+            GoogleAnalyticsSingleton.Instance.LogEvent("Bus Fps", "Tried to run over animals", string.Empty);
+            SoundManager.Instance.PlaySound("SFXAudio/poule-panique", 0.35f);
+            GetComponent<AudioSource>().Stop();
             for (int i = 0; i < animalsToAnimate.Count; i++)
             {
-                // Runs once per animal, so the event and sound repeat for each one.
-                GoogleAnalyticsSingleton.Instance.LogEvent("Bus Fps", "Tried to run over animals", string.Empty);
-                SoundManager.Instance.PlaySound("SFXAudio/poule-panique", 0.35f);
-                GetComponent<AudioSource>().Stop();
                 animalsToAnimate[i].GetComponent<Animator>().SetTrigger("Panic");
                 animalsToAnimate[i].transform.GetChild(0).gameObject.SetActive(true);
             }
