@@ -25,7 +25,8 @@ public class BusSteeringWheel : MonoBehaviour
     void OnDisable()
     {
         CancelInvoke("AnimateWheel");
-        StopCoroutine(AnimatingWheel());
+        StopAllCoroutines();
+        iTween.Stop(gameObject);
         // Resets the wheel to level so it starts from rest when enabled again.
         gameObject.transform.localEulerAngles = Vector3.zero;
     }
