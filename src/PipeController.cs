@@ -67,6 +67,9 @@ public class PipeController : MultiTouchDragableObject
 
 		inDrag = true;
 		audioSource.Play();
+		// Stops a fade-out and the return tween still running from the last release.
+		StopAllCoroutines();
+		iTween.Stop(gameObject);
 		StartCoroutine(WaterJet(true,0.35f));
 	}
 
