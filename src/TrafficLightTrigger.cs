@@ -72,8 +72,7 @@ public class TrafficLightTrigger : MonoBehaviour
 				// Starting the red light timer if it's not the case
 				if (!isRedLightTimerStarted)
 				{
-					// The started flag is never set, so this coroutine is started again on every
-					// stay frame while the bus is in the trigger.
+					isRedLightTimerStarted = true;
 					StartCoroutine("RedLightTimer");
 				}
 			}
