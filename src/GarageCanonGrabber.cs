@@ -23,7 +23,7 @@ public class GarageCanonGrabber : MultiTouchDragableObject {
     {
         base.OnTouchUp();
         // Normalized time -1 with speed 0 freezes the cannon pose instead of playing it.
-        animator.Play("CanonColor", 0, -1);
+        animator.Play("CannonColor", 0, -1);
         animator.speed = 0;
     }
 
