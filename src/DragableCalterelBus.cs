@@ -83,7 +83,7 @@ public class DragableCalterelBus : MultiTouchObject
 		{
 			// A lower vertical reaction force on release than the one recorded during the drag
 			// plays the jump sound.
-			if (tempSuspensionForce - GetComponent<WheelJoint2D>().reactionForce.y < 0)
+			if (tempSuspensionForce - GetComponent<WheelJoint2D>().reactionForce.y > 0)
 				SoundManager.Instance.PlaySound("SFXAudio/rabbit-jump");
 		}
 	}
