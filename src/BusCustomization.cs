@@ -33,9 +33,11 @@ public class BusCustomization : MonoBehaviour {
 
 	public int wantedBobbleHead;
 	public Transform bobbleHeadPosition;
+	GameObject spawnedBobbleHead;
 
 	public int wantedDecoration;
 	public Transform decorationPosition;
+	GameObject spawnedDecoration;
 
 	public Customization customizationGO;
 	public GameObject busDoor;
@@ -268,8 +270,8 @@ public class BusCustomization : MonoBehaviour {
 	void SetBobbleHead(){
 		if (wantedBobbleHead > -1){
 			GameObject obj;
-			if (customizationGO == null){
-				obj = Instantiate(Resources.Load("BobbleHeads/Figurine" + wantedBobbleHead.ToString()), bobbleHeadPosition.position, bobbleHeadPosition.rotation, bobbleHeadPosition) as GameObject;
+			if (customizationGO == null && spawnedBobbleHead == null){
+				obj = spawnedBobbleHead = Instantiate(Resources.Load("BobbleHeads/Figurine" + wantedBobbleHead.ToString()), bobbleHeadPosition.position, bobbleHeadPosition.rotation, bobbleHeadPosition) as GameObject;
 			}
 			else if (customizationGO != null && customizationGO.bobbleHead == null){
 				obj = Instantiate(Resources.Load("BobbleHeads/Figurine" + wantedBobbleHead.ToString()), bobbleHeadPosition.position, bobbleHeadPosition.rotation, bobbleHeadPosition) as GameObject;
@@ -283,8 +285,8 @@ public class BusCustomization : MonoBehaviour {
 	public void SetDecoration(){
 		if (wantedDecoration > -1){
 			GameObject obj;
-			if (customizationGO == null){
-				obj = Instantiate(Resources.Load("Decorations/Decoration" + wantedDecoration.ToString()), decorationPosition.position, decorationPosition.rotation, decorationPosition) as GameObject;
+			if (customizationGO == null && spawnedDecoration == null){
+				obj = spawnedDecoration = Instantiate(Resources.Load("Decorations/Decoration" + wantedDecoration.ToString()), decorationPosition.position, decorationPosition.rotation, decorationPosition) as GameObject;
 			}
 			else if (customizationGO != null && customizationGO.decoration == null){
 				obj = Instantiate(Resources.Load("Decorations/Decoration" + wantedDecoration.ToString()), decorationPosition.position, decorationPosition.rotation, decorationPosition) as GameObject;

@@ -77,8 +77,8 @@ public class ProgressBarManager : MonoBehaviour
 	// Update is called once per frame
 	private void Update()
 	{
-		// Pressing the A key gives a coin outside of any event.
-		if (Input.GetKeyDown((KeyCode.A)))
+		// In the editor, pressing the A key gives a coin outside of any event.
+		if (Application.isEditor && Input.GetKeyDown((KeyCode.A)))
 			InstantiateCoins();
 	}
 
