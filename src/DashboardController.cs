@@ -40,14 +40,14 @@ public class DashboardController : MonoBehaviour {
 
     public void RequestToOpenDashboard()
     {
-        song.Stop();
         // The dashboard only opens through the equation check's success callback; the song is
-        // stopped before the check appears.
+        // stopped there, so a failed check leaves it playing.
         menuEquation.Show(ShowDashboardOnEquationSuccess);
     }
 
     private void ShowDashboardOnEquationSuccess()
     {
+        song.Stop();
         // Must be read before the increment below, otherwise the first visit would never count as
         // the first.
         bool isFirstTimeDisplayed = (AccountManager.Instance.user.nbTimesEnteredDashboard == 0);

@@ -45,9 +45,9 @@ public class DashboardTests
         Assert.Equal("Kid", s.widgetName.text);
 
         s.Press("Parents");
-        Assert.False(s.song.isPlaying);
         Assert.Matches(@"^\d x \d = \?$", s.gate.questionText.text);
         s.Answer();
+        Assert.False(s.song.isPlaying);
         EngineLoop.Run(1.1f);
         Assert.True(s.Shown(s.main));
         Assert.True(s.main.createAccountTip.activeSelf);
