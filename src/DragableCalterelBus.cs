@@ -134,7 +134,7 @@ public class DragableCalterelBus : MultiTouchObject
                 lastValidPosition = transform.position;
                 
                 // A zero target is treated as no input and leaves destPos unchanged.
-                if (!(pos == default(Vector3)))
+                if (pos != Vector3.zero)
                 {
                     // Is there a zone restriction zone there?
                     if (applyZoneRestriction == false || IsInRestrictedZone(pos) == false)

@@ -23,7 +23,7 @@ namespace NurseryRhymes
 
 		private readonly Vector3 characterMoveAmount = new Vector3(0f, 0.3f, 0f);
 
-		private Vector3 tutorialHandStartPosition = default(Vector3);
+		private Vector3 tutorialHandStartPosition = Vector3.zero;
 
 		private bool canClickNextKid = true;
 

@@ -26,8 +26,8 @@ namespace NurseryRhymes
         /// AnimateWiper resets both wipers to these angles before each swipe, because
         /// AnimatingWiper uses the current local angles as the swing base.
         /// </summary>
-        private Vector3 rightWiperStartEulers = new Vector3(0, 180, (float)356.8);
-        private Vector3 leftWiperStartEulers = new Vector3(0, 180, (float)1.2);
+        private Vector3 rightWiperStartEulers = new Vector3(0, 180, 356.8f);
+        private Vector3 leftWiperStartEulers = new Vector3(0, 180, 1.2f);
         private readonly Vector3 rotationAmount = new Vector3(0f, 0f, 75f);
         /// <summary>
         /// Set as soon as spawning begins, so EraseBlot starts its coroutine even while blots are

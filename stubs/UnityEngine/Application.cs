@@ -185,7 +185,7 @@ namespace UnityEngine
     public class AndroidJavaClass : AndroidJavaObject
     {
         readonly string className;
-        public AndroidJavaClass(string className) : base((CultureInfo)null) { this.className = className; }
+        public AndroidJavaClass(string className) : base(null) { this.className = className; }
 
         public T CallStatic<T>(string methodName, params object[] args)
         {
