@@ -89,14 +89,13 @@ namespace NurseryRhymes
 
         IEnumerator AnimatingBus()
         {
-			Vector3 hornButtonStartPosition = busStartPosition;
 			// Rolls the bus 1 unit left in 0.666 s and back in 1 s, from where it stood at Start, so
 			// a tap during an earlier roll does not take a mid-roll position as home.
-			iTween.MoveTo(bus, iTween.Hash("position", hornButtonStartPosition - moveAmount , "time", 0.666f, "easetype", iTween.EaseType.easeInOutQuad));
+			iTween.MoveTo(bus, iTween.Hash("position", busStartPosition - moveAmount , "time", 0.666f, "easetype", iTween.EaseType.easeInOutQuad));
 
 			yield return Yielders.Get(0.666f);
 
-			iTween.MoveTo(bus, iTween.Hash("position", hornButtonStartPosition , "time", 1f, "easetype", iTween.EaseType.easeInOutQuad));
+			iTween.MoveTo(bus, iTween.Hash("position", busStartPosition , "time", 1f, "easetype", iTween.EaseType.easeInOutQuad));
 
 			yield return Yielders.Get(1f);
 
