@@ -42,7 +42,7 @@ public class BusDriving : MultiTouchDragableObject
 
     float oldEulers;
 
-    float leftDriftDistance;
+    float driftDistance;
 
     float startAngle;
 
@@ -175,7 +175,7 @@ public class BusDriving : MultiTouchDragableObject
                 doneStraightening = false;
                 // Progress speed is 15 divided by the distance to the target, so the slide takes
                 // about the same time for any distance: 30 units takes 2 seconds, as does 3.
-                driftProgress += Time.deltaTime * 15 / leftDriftDistance;
+                driftProgress += Time.deltaTime * 15 / driftDistance;
                 bus.transform.localPosition = new Vector3
                     (Mathf.Lerp(busPosition.x, leftSide.localPosition.x, driftProgress),
                     bus.transform.localPosition.y,
@@ -196,7 +196,7 @@ public class BusDriving : MultiTouchDragableObject
                 bus.GetComponentInParent<FPSBusController>().currentTile.isStraightRoad)
             {
                 doneStraightening = false;
-                driftProgress += Time.deltaTime * 15 / leftDriftDistance;
+                driftProgress += Time.deltaTime * 15 / driftDistance;
                 bus.transform.localPosition = new Vector3
                     (Mathf.Lerp(busPosition.x, rightSide.localPosition.x, driftProgress),
                     bus.transform.localPosition.y,
@@ -218,7 +218,7 @@ public class BusDriving : MultiTouchDragableObject
             if(driftProgress < 1f)
             {
                 StraightenSteering();
-                driftProgress += Time.deltaTime * 15 / leftDriftDistance;
+                driftProgress += Time.deltaTime * 15 / driftDistance;
                 bus.transform.localPosition = new Vector3
                     (Mathf.Lerp(busPosition.x, center.localPosition.x, driftProgress),
                     bus.transform.localPosition.y,
@@ -263,7 +263,7 @@ public class BusDriving : MultiTouchDragableObject
         // again.
         busPosition = bus.transform.localPosition;
 
-        leftDriftDistance = (center.localPosition - busPosition).magnitude;
+        driftDistance = (center.localPosition - busPosition).magnitude;
     }
 
     public void BusTurns(bool left)
@@ -277,7 +277,7 @@ public class BusDriving : MultiTouchDragableObject
             isRightDrifting = false;
             driftProgress = 0f;
             busPosition = bus.transform.localPosition;
-            leftDriftDistance = (leftSide.localPosition - busPosition).magnitude;
+            driftDistance = (leftSide.localPosition - busPosition).magnitude;
             isLeftDrifting = true;
             // The turning sound plays on about one turn in ten.
             int randomNum = Random.Range(0, 100);
@@ -291,7 +291,7 @@ public class BusDriving : MultiTouchDragableObject
             isLeftDrifting = false;
             driftProgress = 0f;
             busPosition = bus.transform.localPosition;
-            leftDriftDistance = (rightSide.localPosition - busPosition).magnitude;
+            driftDistance = (rightSide.localPosition - busPosition).magnitude;
             isRightDrifting = true;
             int randomNum = Random.Range(0, 100);
             if (randomNum < 10)

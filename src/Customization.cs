@@ -629,14 +629,14 @@ public class Customization : MonoBehaviour
     }
     void LoadBoughtObjects()
     {
-        KidState comp = AccountManager.Instance.CurrentKid.state;
+        KidState kidState = AccountManager.Instance.CurrentKid.state;
 
-		LoadBoughtStuff(paintButtons, comp.kidUnlockedPaintList);
-        LoadBoughtStuff(steeringButtons, comp.kidUnlockedSteeringList);
-        LoadBoughtStuff(bobbleButtons, comp.kidUnlockedBobbleHeads);
-        LoadBoughtStuff(hangingButtons, comp.kidUnlockedHangingThings);
-		LoadBoughtStuff(tireButtons, comp.kidUnlockedTireList);
-		LoadBoughtStuff(stickerButtons, comp.kidUnlockedStickers);
+		LoadBoughtStuff(paintButtons, kidState.kidUnlockedPaintList);
+        LoadBoughtStuff(steeringButtons, kidState.kidUnlockedSteeringList);
+        LoadBoughtStuff(bobbleButtons, kidState.kidUnlockedBobbleHeads);
+        LoadBoughtStuff(hangingButtons, kidState.kidUnlockedHangingThings);
+		LoadBoughtStuff(tireButtons, kidState.kidUnlockedTireList);
+		LoadBoughtStuff(stickerButtons, kidState.kidUnlockedStickers);
     }
 
     void LoadBoughtStuff(List<GameObject> buttons, List<bool> unlockedState)

@@ -167,16 +167,16 @@ public class KidState
 
     /// <summary>
     /// A list that already has entries is never resized, even when its count differs from
-    /// listNumber. With setFirstToZero the first entry is true, meaning unlocked.
+    /// listNumber. With unlockFirst the first entry is true, meaning unlocked.
     /// </summary>
-    void SetLists(List<bool> currentList, int listNumber, bool setFirstToZero)
+    void SetLists(List<bool> currentList, int listNumber, bool unlockFirst)
     {
         // if nothing is set
         if (currentList.Count == 0)
         {
             for (int i = 0; i < listNumber; i++)
             {
-                if (i == 0 && setFirstToZero)
+                if (i == 0 && unlockFirst)
                 {
                     currentList.Add(true);
                     Debug.Log("adding element");

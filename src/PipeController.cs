@@ -158,7 +158,7 @@ public class PipeController : MultiTouchDragableObject
 				splash.position = _hitWorldPos;
 
 				var l_totalOpacity = 0f;
-				var l_currentIndex = 0;
+				var l_vertexCount = 0;
 
 				foreach (var l_filter in l_dirtFilterArray)
                 {
@@ -170,7 +170,7 @@ public class PipeController : MultiTouchDragableObject
 
 					// Counts vertices over all dirt meshes so the sum of alphas can be averaged
 					// below.
-					l_currentIndex += _vertices.Length;
+					l_vertexCount += _vertices.Length;
 
 					for (var i = 0; i < _vertices.Length; i++)
 					{
@@ -205,7 +205,7 @@ public class PipeController : MultiTouchDragableObject
 
 				// Average alpha over every vertex, from 0 to 1. If the dirt mesh list is empty
 				// this divides by zero.
-				busMaintenance.Clean(l_totalOpacity / l_currentIndex);
+				busMaintenance.Clean(l_totalOpacity / l_vertexCount);
 			}
 		}
 	}

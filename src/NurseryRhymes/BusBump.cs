@@ -62,15 +62,15 @@ namespace NurseryRhymes
 
 		private void HightLightKid(int kidIndex, bool enable)
 		{
-			SkeletonAnimator componentInChildren = characters[kidIndex].GetComponentInChildren<SkeletonAnimator>();
-			string initialSkinName = componentInChildren.initialSkinName;
+			SkeletonAnimator skeletonAnimator = characters[kidIndex].GetComponentInChildren<SkeletonAnimator>();
+			string initialSkinName = skeletonAnimator.initialSkinName;
 			// Drops the last four characters of the initial skin name and adds "HighlightedBack";
 			// each initial skin must be at least four characters long.
-			string skinName = componentInChildren.initialSkinName.Remove(componentInChildren.initialSkinName.Length - 4, 4) + "HighlightedBack";
-			componentInChildren.skeleton.SetSkin(enable ? skinName : initialSkinName);
-			componentInChildren.skeleton.SetToSetupPose();
+			string skinName = skeletonAnimator.initialSkinName.Remove(skeletonAnimator.initialSkinName.Length - 4, 4) + "HighlightedBack";
+			skeletonAnimator.skeleton.SetSkin(enable ? skinName : initialSkinName);
+			skeletonAnimator.skeleton.SetToSetupPose();
 			Color color = new Color(1f, 1f, 1f, enable ? 0.25f : 0f);
-			componentInChildren.gameObject.GetComponent<MeshRenderer>().material.SetColor("_BlinkingColor", color);
+			skeletonAnimator.gameObject.GetComponent<MeshRenderer>().material.SetColor("_BlinkingColor", color);
 			// Other materials get the colour after a 0.2 s delay, giving the skin change time to
 			// settle.
 			StartCoroutine(StartKidBlink(color, kidIndex));
