@@ -38,7 +38,7 @@ public class KidProgression : MonoBehaviour
 
     /// <summary>
     /// The per-activity totals add up to overallTotalProg (10+10+10+5 = 35). If any of them
-    /// changes, overallTotalProg and the literal 35 in UpdateProgressionBars must change with it.
+    /// changes, overallTotalProg must change with it.
     /// </summary>
     int panelTotalProg = 10;
     int traficLightsTotalProg = 10;
@@ -232,7 +232,7 @@ public class KidProgression : MonoBehaviour
             emailButton.transform.GetComponentInChildren<Text>().enabled = true;
             // The pass is recorded only once. Later visits take the hasPassedLicense branch and
             // show the passed state without firing the trigger again.
-            if (currentOverallProgression == 35 && !AccountManager.Instance.CurrentKid.state.hasPassedLicense)
+            if (currentOverallProgression == overallTotalProg && !AccountManager.Instance.CurrentKid.state.hasPassedLicense)
             {
                 Debug.Log("License Passed");
                 gameObject.GetComponentInChildren<Animator>().SetTrigger("LicensePassed");
@@ -245,7 +245,7 @@ public class KidProgression : MonoBehaviour
             {
                 gameObject.GetComponentInChildren<Animator>().SetBool("IsLicensePassed",true);
             }
-            else if (currentOverallProgression < 35 && !AccountManager.Instance.CurrentKid.state.hasPassedLicense)
+            else if (currentOverallProgression < overallTotalProg && !AccountManager.Instance.CurrentKid.state.hasPassedLicense)
             {
                 gameObject.GetComponentInChildren<Animator>().SetBool("IsLicensePassed",false);
                 gameObject.GetComponentInChildren<Animator>().SetTrigger("NotPassed");
