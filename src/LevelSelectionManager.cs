@@ -120,7 +120,7 @@ public class LevelSelectionManager : MonoBehaviour
 		{
 			// Setting to true (can't be otherwise lol)
 			AccountManager.Instance.CurrentKid.state.hasAlreadyPlayedWheelsOnTheBusFps = true;
-			// Saved at once; line 944 saves again below.
+			// Saved at once; SaveKidData runs again below.
 			SaveKidData();
 		}
 
@@ -128,7 +128,7 @@ public class LevelSelectionManager : MonoBehaviour
 		SoundManager.Instance.PlaySound("sfx/ButtonClick");
 
 		currentLevelToLoad = levelToLoad;
-		// The last level played must be read here, before line 942 overwrites it.
+		// The last level played must be read here, before it is overwritten below.
 		ClassroomAvatarSave.Instance.previousLevel = AccountManager.Instance.CurrentKid.state.lastLevelPlayed;
 		previousLevel = ClassroomAvatarSave.Instance.previousLevel;
 
