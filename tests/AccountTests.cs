@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 1: the account and its kids, kept in the XML user file.
+// The account and its kids, kept in the XML user file.
 public class AccountTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Job 9: the Calterel bus. The road is generated, the bus and the kids are dragged with the mouse.
+// The Calterel bus. The road is generated, the bus and the kids are dragged with the mouse.
 public class CalterelBusTests
 {
     static Camera cam;

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// Host's part of job 11: the "Customization" scene (2D bus with its sticker zones, paint cannon,
+/// Host's part: the "Customization" scene (2D bus with its sticker zones, paint cannon,
 /// 2D and 3D item buttons), the 2D bus prefab and the FPS cockpit that other screens show, and
 /// the art and prefabs the game loads by path.
 /// </summary>

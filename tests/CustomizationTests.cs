@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 11: the bus customisation, bought with coins, and the saved look on the other screens.
+// The bus customisation, bought with coins, and the saved look on the other screens.
 public class CustomizationTests
 {
     static readonly Vector3 Removed = new Vector3(-1000, -1000, -1000);

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 5: the parents' dashboard, the kid's progression and licence, the account server.
+// The parents' dashboard, the kid's progression and licence, the account server.
 public class DashboardTests
 {
     static AccountServer Connect()

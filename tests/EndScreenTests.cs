@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 8: the end screen: coins fly in and are saved; main menu, replay and next-game buttons.
+// The end screen: coins fly in and are saved; main menu, replay and next-game buttons.
 public class EndScreenTests
 {
     /// <summary>The ended game's scene (camera, loader, touch input), then the end screen shown as

@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 using T = BusStreetTileType;
 using static FPSBusScene;
 
-// Job 7: first-person driving through a level built from its tile layout, on a tablet (touches).
+// First-person driving through a level built from its tile layout, on a tablet (touches).
 public class FPSBusTests
 {
     const float dt = 0.1f;

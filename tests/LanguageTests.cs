@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 2: translated texts and images follow the language.
+// Translated texts and images follow the language.
 public class LanguageTests
 {
     [Fact]

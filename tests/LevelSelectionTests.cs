@@ -7,7 +7,7 @@ using Xunit;
 using T = BusStreetTileType;
 using static FPSBusScene;
 
-// Job 6: the level map, its locks and stars, and the bus driving to the chosen level.
+// The level map, its locks and stars, and the bus driving to the chosen level.
 public class LevelSelectionTests
 {
     const float dt = 0.1f;

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Job 3: the main menu: bus, locks, mute, the nursery rhyme through SceneLoader, taps on the scene.
+// The main menu: bus, locks, mute, the nursery rhyme through SceneLoader, taps on the scene.
 public class MainMenuTests
 {
     [Fact]

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 12: the nursery rhyme ("WheelsOnTheBus") and Head and Shoulders.
+// The nursery rhyme ("WheelsOnTheBus") and Head and Shoulders.
 public class NurseryRhymeTests
 {
     const float Dt = NurseryScene.Dt;

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 4: the full-version purchase popup: price, slides, age gate, buy and restore through the store.
+// The full-version purchase popup: price, slides, age gate, buy and restore through the store.
 public class PurchaseTests
 {
     static readonly int grownUp = DateTime.Now.Year - 30;

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 10: the service station: plug and charge, pump the tyres, wash the bus; all full starts the engine.
+// The service station: plug and charge, pump the tyres, wash the bus; all full starts the engine.
 public class ServiceStationTests
 {
     static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
